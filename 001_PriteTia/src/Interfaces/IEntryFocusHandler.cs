@@ -1,0 +1,12 @@
+namespace PriteTia.Interfaces
+{
+    /// <summary>
+    /// Called as an entry gains and then loses focus.
+    /// </summary>
+    public interface IEntryFocusHandler
+    {
+        void HandleFocused();
+
+        void HandleUnfocused();
+    }
+}

@@ -1,0 +1,10 @@
+namespace PriteTia.Interfaces
+{
+    /// <summary>
+    /// Plays the keyboard click sound.
+    /// </summary>
+    public interface ISoundService
+    {
+        void KeyboardClick();
+    }
+}

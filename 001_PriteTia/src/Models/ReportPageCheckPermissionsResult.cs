@@ -1,0 +1,11 @@
+namespace PriteTia.Models
+{
+    /// <summary>
+    /// The outcome of the report page's permission check.
+    /// </summary>
+    public class ReportPageCheckPermissionsResult
+    {
+        public bool PermissionGranted { get; set; }
+        public bool SaveToAlbum { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+
+namespace PriteTia.Models
+{
+    /// <summary>
+    /// BinTypeId uses the same ids as BinCollection.
+    /// </summary>
+    public class WaterRestriction
+    {
+        public int BinTypeId { get; set; }
+        public string WaterActionDescription { get; set; }
+    }
+}

@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using PriteTia.Exceptions;
+using PriteTia.Helpers;
+using PriteTia.Interfaces;
+using PriteTia.Models;
+using Plugin.Geolocator.Abstractions;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
+using MvvmCross.Logging;
+using Xamarin.Forms;
+using Xamarin.Forms.GoogleMaps;
+
+namespace PriteTia.Services
+{
+    public class LocationService : ILocationService
+    {
+        private readonly IGeolocator _geolocator;
+        private readonly IPermissions _permissions;
+        private readonly IMvxLog _mvxLog;
+
+        public LocationService(IGeolocator geolocator, IPermissions permissions, IMvxLog mvxLog)
+        {
+            _geolocator = geolocator;
+            _permissions = permissions;
+            _mvxLog = mvxLog;
+
+        }
+
+        /// <summary>
+        /// Map centre used when no user location is available.
+        /// </summary>
+        public Position DefaultMapPosition => new Position(-16.9186, 145.7781);
+
+        public int CentreMapDelay { get; } = 1500;
+
+        public int InfoDisplayDelay { get; } = 500;
+
+        public MapSpan GetMapSpanForPosition(Position position, double radius = 1.0)
+        {
+            return MapSpan.FromCenterAndRadius(position, Distance.FromKilometers(radius));
+        }
+
+        /// <summary>
+        /// Each call gives the next id down (-1, -2, ...), so these ids cannot match feature ids
+        /// from the API, which are presumably positive.
+        /// </summary>
+        private int _singlePinCount = -1;
+
+        public Pin GetPinForPosition(Position position, string label = "")
+        {
+            return new Pin
+            {
+                Position = position,
+                IsDraggable = false,
+                Label = label,
+                Type = PinType.Place,
+                IsVisible = true,
+                Tag = new FeatureSummary
+                {
+                    CategoryIcon = "pin_home",
+                    Properties = new FeatureSummaryProperties()
+                    {
+                        Id = _singlePinCount--,
+                        Name = string.Empty
+                    }
+                },
+            };
+        }
+
+        public List<Pin> GetPinListForPosition(Position position, string label = "")
+        {
+            return new List<Pin>()
+            {
+                GetPinForPosition(position, label)
+            };
+        }
+
+        /// <summary>
+        /// LatitudeDegrees and LongitudeDegrees span the whole region, yet here they are added on
+        /// each side of the centre, so the box is twice the visible size in each direction.
+        /// </summary>
+        public MapBoundingBoxModel GetBoundingBoxFromMapSpan(MapSpan visibleRegion)
+        {
+            var southWestLat = visibleRegion.Center.Latitude - visibleRegion.LatitudeDegrees;
+            var southWestLon = visibleRegion.Center.Longitude - visibleRegion.LongitudeDegrees;
+            var northEastLat = visibleRegion.Center.Latitude + visibleRegion.LatitudeDegrees;
+            var northEastLon = visibleRegion.Center.Longitude + visibleRegion.LongitudeDegrees;
+
+            var mapBoundingBox = new MapBoundingBoxModel
+            {
+                SouthWestCorner = new Position(southWestLat, southWestLon),
+                NorthEastCorner = new Position(northEastLat, northEastLon),
+                VisibleCentre = new Position(visibleRegion.Center.Latitude, visibleRegion.Center.Longitude)
+            };
+
+            return mapBoundingBox;
+        }
+
+        public async Task<bool> AskForCurrentLocationPermission()
+        {
+            var locationPermissionStatus = await _permissions.CheckPermissionStatusAsync<LocationWhenInUsePermission>();
+
+            // A request is made only when permission is not granted yet; any result other than
+            // Granted gives false.
+            if (locationPermissionStatus != PermissionStatus.Granted)
+            {
+                var requestPermissionResult = await _permissions.RequestPermissionAsync<LocationWhenInUsePermission>();
+
+                if (requestPermissionResult == PermissionStatus.Granted)
+                {
+                    locationPermissionStatus = requestPermissionResult;
+                }
+            }
+
+            return locationPermissionStatus == PermissionStatus.Granted;
+        }
+
+        public async Task<Position> GetCurrentLocation(int timeoutSec = 1)
+        {
+            // Android asks for permission before checking that location is on; iOS checks that
+            // location is on first, and only then asks.
+            if (Device.RuntimePlatform == Device.Android)
+            {
+                if (!await AskForCurrentLocationPermission())
+                {
+                    throw new ApiErrorException(Copy.LocationServicesUnavailableError);
+                }
+
+                if (!_geolocator.IsGeolocationEnabled)
+                {
+                    throw new ApiErrorException(Copy.LocationServicesDisabledError);
+                }
+            }
+
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                if (!_geolocator.IsGeolocationEnabled)
+                {
+                    throw new ApiErrorException(Copy.LocationServicesDisabledError);
+                }
+
+                if (!await AskForCurrentLocationPermission())
+                {
+                    throw new ApiErrorException(Copy.LocationServicesUnavailableError);
+                }
+            }
+
+            try
+            {
+                // The timeout is short, one second by default; a timeout or any other failure
+                // becomes ApiErrorException, like the other checks here.
+                var position = await _geolocator.GetPositionAsync(TimeSpan.FromSeconds(timeoutSec));
+                return new Position(position.Latitude, position.Longitude);
+            }
+            catch (Exception ex)
+            {
+                _mvxLog.WarnException("Error retrieving user's location", ex);
+                throw new ApiErrorException(Copy.LocationServicesUnavailableError, ex);
+            }
+        }
+
+        public Uri GetGoogleAddressPlaceUrl(string placeQuery)
+        {
+            // An "&" would end the query parameter early, so it is replaced with "and"; nothing
+            // else in the query is escaped.
+            var appOriginUrl = placeQuery.Replace("&", "and");
+
+            var webUrl = $"https://www.google.com.au/maps/search/?api=1&query={appOriginUrl}";
+
+            _mvxLog.Debug($"Place URL: {webUrl}");
+
+            return new System.Uri(webUrl);
+        }
+
+        public Uri GetGoogleMapsDirection(string origin, string destination)
+        {
+            var appOriginUrl = origin;
+            var appDestination = destination;
+
+            // Origin and destination go into the path as they are; a "/" in either adds an extra
+            // segment to the path.
+            var webTravelUrl = $"https://www.google.com.au/maps/dir/" +
+                             $"{appOriginUrl}/{appDestination}";
+
+            _mvxLog.Debug($"Direction URL: {webTravelUrl}");
+
+            return new System.Uri(webTravelUrl);
+        }
+
+        public Uri GetAppleMapsDirection(string destination)
+        {
+            var appDestination = destination;
+            const string webUrl = @"http://maps.apple.com/?q=";
+            var webTravelUrl = $"{webUrl}{appDestination}";
+
+            _mvxLog.Debug($"Direction URL: {webTravelUrl}");
+
+            return new System.Uri(webTravelUrl);
+        }
+    }
+}

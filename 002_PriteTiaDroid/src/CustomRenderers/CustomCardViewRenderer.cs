@@ -1,0 +1,39 @@
+using System;
+using Android.Content;
+using AndroidX.Core.View;
+using Android.Runtime;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xamarin.Forms.Platform.Android.AppCompat;
+using App = Android.App.Application;
+
+namespace PriteTia.Droid.CustomRenderers
+{
+    //Rounds corners for the native shadow caster for frame on Android
+    public class CustomCardViewRenderer : FrameRenderer
+    {
+
+        //There are two required constructors to create a renderer
+        protected CustomCardViewRenderer(IntPtr javaReference, JniHandleOwnership transfer) : base(App.Context)
+        {
+        }
+        public CustomCardViewRenderer(Context context) : base(context) {
+
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Frame> e)
+        {
+            base.OnElementChanged(e);
+            // e.NewElement is read without a null check, so this assumes the renderer is never
+            // detached with a null new element.
+            if (e.NewElement.HasShadow)
+            {
+                //Set shadow caster to view and control
+                ViewCompat.SetElevation(this, 20);
+                // Both the renderer and the inner card control get elevation 20, so the shadow
+                // shows on either one.
+                ViewCompat.SetElevation(Control, 20);
+            }
+        }
+    }
+}
