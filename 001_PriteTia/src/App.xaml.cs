@@ -10,6 +10,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PriteTia.Models;
 
+// Every XAML file is compiled at build time, so a broken layout fails the build, not the screen.
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
+
 namespace PriteTia
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

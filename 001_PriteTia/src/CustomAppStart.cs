@@ -79,7 +79,7 @@ namespace PriteTia
                         {
                             try
                             {
-                                var session = await _apiService.PatchSessionUpdatePushToken();
+                                var session = await _apiService.PatchSessionUpdatePushToken(null);
                                 taskCompletionSourcePatchSession.SetResult(session);
                             }catch(Exception ex)
                             {
@@ -105,7 +105,7 @@ namespace PriteTia
                             {
                                 try
                                 {
-                                    var session = await _apiService.PatchSessionUpdatePushToken();
+                                    var session = await _apiService.PatchSessionUpdatePushToken(null);
                                     taskCompletionSourcePatchSession.SetResult(session);
                                 }catch(Exception ex)
                                 {

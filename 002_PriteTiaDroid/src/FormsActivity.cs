@@ -154,7 +154,7 @@ namespace PriteTia.Droid
         private void SetAppTheme(Theme theme)
         {
             // Any value other than Light selects dark mode.
-            if (theme == Theme.Light)
+            if (theme == Models.Theme.Light)
             {
                 Delegate.SetLocalNightMode(AndroidX.AppCompat.App.AppCompatDelegate.ModeNightNo);
                 return;

@@ -20,10 +20,8 @@ using MvvmCross;
 using MvvmCross.Forms.Platforms.Android.Core;
 using MvvmCross.Forms.Presenters;
 using MvvmCross.IoC;
-using MvvmCross.Localization;
 using MvvmCross.Logging;
 using MvvmCross.Platforms.Android;
-using MvvmCross.Plugin;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Essentials;
@@ -38,7 +36,7 @@ using PriteTia.Droid.Services.PushNotifications;
 
 namespace PriteTia.Droid
 {
-    public class Setup : MvxFormsAndroidSetup<Core.CoreApp, Core.App>
+    public class Setup : MvxFormsAndroidSetup<CoreApp, App>
     {
         public override MvxLogProviderType GetDefaultLogProviderType() => MvxLogProviderType.Serilog;
         private string _defaultProxyHost;

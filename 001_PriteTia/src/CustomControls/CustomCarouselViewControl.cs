@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace PriteTia.CustomControls
@@ -9,6 +10,16 @@ namespace PriteTia.CustomControls
     {
         public CustomCarouselViewControl()
         {
+        }
+
+        /// <summary>
+        /// Moves to the item at the index; the task completes once Position holds it.
+        /// </summary>
+        public Task ScrollTo(int index, bool animate = true)
+        {
+            ScrollTo(index, -1, ScrollToPosition.Center, animate);
+            Position = index;
+            return Task.CompletedTask;
         }
     }
 }

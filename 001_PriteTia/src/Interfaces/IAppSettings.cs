@@ -34,5 +34,7 @@ namespace PriteTia.Interfaces
         /// The API version string, kept apart from BaseUrl.
         /// </summary>
         string ApiVersion { get; set; }
+
+        string GoogleApiBaseUrl { get; set; }
     }
 }

@@ -24,6 +24,7 @@ namespace PriteTia.Models
             set => SetProperty(ref _ischecked, value);
         }
 
+        [Newtonsoft.Json.JsonConstructor]
         public PublicEventModel(int id, int oder, bool ischecked, string label)
         {
             Id = id;

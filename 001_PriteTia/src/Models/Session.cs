@@ -1,4 +1,3 @@
-using PriteTia.Models.Options;
 
 namespace PriteTia.Models
 {

@@ -5,7 +5,7 @@ namespace PriteTia.Models
     /// <summary>
     /// The water restriction level and sprinkler days, with telemetry readings and related links.
     /// </summary>
-    public class WaterRestriction
+    public partial class WaterRestriction
     {
         public string RestrictionLevel { get; set; }
         public string SprinklerDays { get; set; }

@@ -5,7 +5,7 @@ namespace PriteTia.Models
     /// <summary>
     /// BinTypeId uses the same ids as BinCollection.
     /// </summary>
-    public class WaterRestriction
+    public partial class WaterRestriction
     {
         public int BinTypeId { get; set; }
         public string WaterActionDescription { get; set; }

@@ -79,7 +79,7 @@ namespace PriteTia.Services
         {
             var httpClient = new HttpClient(new HttpClientHandler() { Proxy = _webProxy, UseProxy = true })
             {
-                BaseAddress = new Uri("https://maps.googleapis.com/maps/api")
+                BaseAddress = new Uri(_appSettings.GoogleApiBaseUrl ?? "https://maps.googleapis.com/maps/api")
             };
 
             return RestService.For<IGoogleApi>(httpClient, _googleApiRefitSettings);

@@ -38,5 +38,7 @@ namespace PriteTia.Services
         public string EnvironmentName { get; set; }
 
         public string ApiVersion { get; set; }
+
+        public string GoogleApiBaseUrl { get; set; }
     }
 }

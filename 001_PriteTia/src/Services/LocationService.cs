@@ -11,6 +11,7 @@ using Plugin.Permissions.Abstractions;
 using MvvmCross.Logging;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
+using Position = Xamarin.Forms.GoogleMaps.Position;
 
 namespace PriteTia.Services
 {

@@ -6,7 +6,7 @@ using MvvmCross.ViewModels;
 using PriteTia.Interfaces;
 using PriteTia.Models;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,7 @@ using Xamarin.Forms.GoogleMaps;
 
 namespace PriteTia.ViewModels
 {
-    public class EnterHomeAddressPageViewModel : MvxReactiveViewModel<(bool editAddress, Address selectedAddress, bool nextPageMyPlace), object>
+    public partial class EnterHomeAddressPageViewModel : MvxReactiveViewModel<(bool editAddress, Address selectedAddress, bool nextPageMyPlace), object>
     {
         private readonly IApiService _apiService;
         private readonly IUserDialogs _userDialogs;
@@ -102,7 +102,7 @@ namespace PriteTia.ViewModels
         }
 
         [Reactive]
-        public string SearchQuery { get; set; }
+        public partial string SearchQuery { get; set; }
 
         public double MapInitialZoomLevel
         {

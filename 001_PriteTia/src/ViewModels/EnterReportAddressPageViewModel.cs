@@ -12,7 +12,7 @@ using PriteTia.Helpers;
 using PriteTia.Interfaces;
 using PriteTia.Models;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using ICommand = System.Windows.Input.ICommand;
@@ -21,7 +21,7 @@ using MvvmCross.Logging;
 
 namespace PriteTia.ViewModels
 {
-    public class EnterReportAddressPageViewModel : MvxReactiveViewModel<EnterReportAddressModel,EnterReportAddressModel>
+    public partial class EnterReportAddressPageViewModel : MvxReactiveViewModel<EnterReportAddressModel,EnterReportAddressModel>
     {
         readonly IMvxNavigationService _navigation;
         private readonly ILocationService _locationService;
@@ -101,7 +101,7 @@ namespace PriteTia.ViewModels
 
         public string DisplayText => Copy.Done.CapitalizeOnAndroid();
 
-        [Reactive]public string SearchQuery { get; set; }
+        [Reactive]public partial string SearchQuery { get; set; }
 
         public CameraUpdate InitialLocation
         {

@@ -34,7 +34,7 @@ namespace PriteTia.ViewModels
             networkService,
             navigationService,
             mvxLog,
-            shouldCreatePageOnRestore: true)
+            true)
         {
             _helperSettings = helperSettings;
             _appStateService = appStateService;

@@ -8,7 +8,6 @@ using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
-using PriteTia.ApiModels;
 using PriteTia.Interfaces;
 using PriteTia.Models;
 

@@ -10,7 +10,6 @@ using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using PriteTia.ApiModels;
 using PriteTia.Interfaces;
 using PriteTia.Models;
 using Xamarin.Essentials;

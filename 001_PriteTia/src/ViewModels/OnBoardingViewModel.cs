@@ -113,6 +113,11 @@ namespace PriteTia.ViewModels
             }
         }
 
+        /// <summary>
+        /// Steps back one page; the first page stays put.
+        /// </summary>
+        public IMvxCommand PreviousCommand => new MvxCommand(() => Position = Math.Max(0, Position - 1));
+
         public IMvxAsyncCommand SetHomeAddressCommand
         {
             get

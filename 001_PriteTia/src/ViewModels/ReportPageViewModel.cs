@@ -23,11 +23,11 @@ using PriteTia.Exceptions;
 using PriteTia.Helpers;
 using Plugin.Permissions;
 using MvvmCross.ViewModels;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 namespace PriteTia.ViewModels
 {
-    public class ReportPageViewModel : MvxReactiveViewModel<ReportPageModel, object>
+    public partial class ReportPageViewModel : MvxReactiveViewModel<ReportPageModel, object>
     {
         private readonly IApiService _apiService;
         private readonly ISoundService _soundService;
@@ -450,10 +450,10 @@ namespace PriteTia.ViewModels
         }
 
         [Reactive]
-        public string AdditionalThankYouNote { get; set; }
+        public partial string AdditionalThankYouNote { get; set; }
 
         [Reactive]
-        public bool ReportSubmitted { get; set; }
+        public partial bool ReportSubmitted { get; set; }
 
         public bool IsCamera
         {

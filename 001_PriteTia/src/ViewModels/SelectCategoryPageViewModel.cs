@@ -3,15 +3,12 @@ using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using PriteTia.Interfaces;
 using PriteTia.Models;
-using PriteTia.Resx;
 using Plugin.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using static PriteTia.Models.ReportAProblemPageReturnModel;
 using Command = Xamarin.Forms.Command;
-using Microsoft.Extensions.Primitives;
 
 namespace PriteTia.ViewModels
 {
@@ -26,7 +23,7 @@ namespace PriteTia.ViewModels
 
         public List<CategoryWrapper> Categories { get; } = new List<CategoryWrapper>();
 
-        public SelectCategoryPageViewModel(IPhoneCallTask phoneCallTask, IStatusBarService statusBarService, INetworkService networkService, IMvxNavigationService navigationService, IMvxLog mvxLog) : base(statusBarService, networkService, navigationService, mvxLog, isModal: true)
+        public SelectCategoryPageViewModel(IPhoneCallTask phoneCallTask, IStatusBarService statusBarService, INetworkService networkService, IMvxNavigationService navigationService, IMvxLog mvxLog) : base(statusBarService, networkService, navigationService, mvxLog)
         {
             _phoneCallTask = phoneCallTask;
             _navigationService = navigationService;

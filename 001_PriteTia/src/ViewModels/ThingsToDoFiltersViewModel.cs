@@ -3,7 +3,6 @@ using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using PriteTia.Interfaces;
 using PriteTia.Models;
-using PriteTia.Resx;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using System;
 using PriteTia.Messages;
 using PriteTia.Models;
-using PriteTia.Constants;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
 using PriteTia.Exceptions;
@@ -27,13 +26,13 @@ using System.Windows.Input;
 using PriteTia.Helpers;
 using Acr.UserDialogs;
 using System.Collections.ObjectModel;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using MvvmCross;
 using ReactiveUI;
 
 namespace PriteTia.ViewModels
 {
-    public class ThingsToDoViewModel : MvxReactiveViewModel
+    public partial class ThingsToDoViewModel : MvxReactiveViewModel
     {
         private readonly IUserDialogs _userDialogs;
         private readonly IHelperSettings _helperSettings;
@@ -287,7 +286,7 @@ namespace PriteTia.ViewModels
         }
 
         [Reactive]
-        public string SearchQuery { get; set; }
+        public partial string SearchQuery { get; set; }
 
 
         public IMvxAsyncCommand ToggleSearchCommand => new MvxAsyncCommand(async () =>
@@ -334,7 +333,7 @@ namespace PriteTia.ViewModels
         public bool IsExternalLinksVisible => SelectedFeature?.Properties.ExternalLinks?.Count > 0;
 
         [Reactive]
-        public bool ImagesVisible { get; set; } = false;
+        public partial bool ImagesVisible { get; set; } = false;
 
         private bool _singleImageVisible;
 
@@ -655,19 +654,19 @@ namespace PriteTia.ViewModels
         /// Specifies a set of places to be show in GoogleMaps control as pins.
         /// </summary>
         [Reactive]
-        public List<Pin> MapPins { get; set; }
+        public partial List<Pin> MapPins { get; set; }
 
         /// <summary>
         /// Specifies the collection of polygons to show in GoogleMaps control.
         /// </summary>
         [Reactive]
-        public List<Polygon> MapPolygons { get; set; }
+        public partial List<Xamarin.Forms.GoogleMaps.Polygon> MapPolygons { get; set; }
 
         /// <summary>
         /// Specifies one or more polylines ( lines ) to show on the GoogleMaps control.
         /// </summary>
         [Reactive]
-        public List<Polyline> MapPolylines { get; set; }
+        public partial List<Polyline> MapPolylines { get; set; }
 
         public List<ExternalLink> SelectedFeatureExternalLinks
         {
@@ -675,7 +674,7 @@ namespace PriteTia.ViewModels
         }
 
         [Reactive]
-        public bool IsBottomSheetVisible { get; set; }
+        public partial bool IsBottomSheetVisible { get; set; }
 
         private bool _showFabButton = true;
         private bool _isInital;
@@ -841,7 +840,7 @@ namespace PriteTia.ViewModels
                     {
                         MapPins = _selectedAddressPin != null ? new List<Pin> { _selectedAddressPin } : new List<Pin>();
                         MapPolylines = new List<Polyline>();
-                        MapPolygons = new List<Polygon>();
+                        MapPolygons = new List<Xamarin.Forms.GoogleMaps.Polygon>();
                     });
                     return;
                 }

@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 using System.Linq.Expressions;
 using MvvmCross;
 using MvvmCross.Base;
-using MvvmCross.Binding;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.ViewModels;
 using PriteTia.Interaction;
@@ -14,7 +13,7 @@ using Xamarin.Forms.Xaml;
 
 namespace PriteTia.Views
 {
-    [XamlFilePathAttribute("Views/EventDetailsPage.xaml")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EventDetailsPage : BasePage<EventDetailsViewModel>
     {
         #region Backing values

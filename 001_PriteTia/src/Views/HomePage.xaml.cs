@@ -12,6 +12,16 @@ namespace PriteTia.Views
     [MvxMasterDetailPagePresentation(Position = MasterDetailPosition.Detail, NoHistory = true)]
     public partial class HomePage : BasePage<HomePageViewModel>
     {
+        /// <summary>
+        /// Backing store for MyPlaceText; defaults to Copy.SetupMyPlace until bound, and TwoWay
+        /// lets the page push edits back to the source.
+        /// </summary>
+        public static readonly BindableProperty MyPlaceTextProperty = BindableProperty.Create(nameof(MyPlaceText), typeof(string), typeof(HomePage), Copy.SetupMyPlace, BindingMode.TwoWay);
+        /// <summary>
+        /// Starts false, so the page treats no home address as set until a binding supplies one.
+        /// </summary>
+        public static readonly BindableProperty IsHomeAddressSetProperty = BindableProperty.Create(nameof(IsHomeAddressSet), typeof(bool), typeof(HomePage), false, BindingMode.TwoWay);
+
         // ===========================================================================
         // Public Properties
         // ===========================================================================
@@ -66,6 +76,16 @@ namespace PriteTia.Views
                 .Subscribe(myPlaceText => MyPlaceText = myPlaceText);
             ViewModel.WhenAnyValue(viewModel => viewModel.IsHomeAddressSet)
                      .Subscribe(isHomeAddressSet => IsHomeAddressSet = isHomeAddressSet);
+        }
+
+        /// <summary>
+        /// The navigation bar is hidden here, so the menu button opens the side menu of the
+        /// master-detail root itself.
+        /// </summary>
+        private void OnMenuTapped(object sender, EventArgs e)
+        {
+            if (Application.Current.MainPage is MasterDetailPage masterDetailPage)
+                masterDetailPage.IsPresented = true;
         }
     }
 }

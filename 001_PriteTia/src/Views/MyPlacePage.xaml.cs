@@ -1,3 +1,4 @@
+using MvvmCross.Forms.Presenters.Attributes;
 using PriteTia.Converters;
 using PriteTia.CustomControls;
 using PriteTia.Models;
@@ -7,8 +8,94 @@ using Xamarin.Forms.Xaml;
 
 namespace PriteTia.Views
 {
+    [MvxNavigationPage()]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MyPlacePage : BasePage<MyPlacePageViewModel>
     {
+        private MyPlacePage Me;
+        private RepeaterView<WaterTelemetryDisplay> repeaterWaterTelemetryGroupHeader;
+
+        public MyPlacePage()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The factory runs once per created cell, so every row gets its own gesture, grid and
+        /// labels.
+        /// </summary>
+        private DataTemplate CreateBinTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var tapGesture = new TapGestureRecognizer();
+                // The command is looked up on the page's ViewModel, not the row, because each
+                // cell's BindingContext is the bin item; the tapped item itself goes as the
+                // parameter.
+                tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ViewModel.BinInformationClickedCommand", source: this));
+                tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+
+                var grid = new Grid();
+                grid.GestureRecognizers.Add(tapGesture);
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+                var icon = new Label
+                {
+                    Text = (string)FindResource("Bin"),
+                    Style = (Style)FindResource("Icomoon"),
+                    FontSize = 26
+                };
+                // Icon colour and title both derive from BinTypeId through converters, so a new
+                // bin type needs entries in both.
+                icon.SetBinding(Label.TextColorProperty, new Binding("BinTypeId", converter: (IValueConverter)FindResource("BinTypeToColorConverter")));
+                grid.Children.Add(icon);
+
+                var details = new StackLayout { Spacing = 10 };
+                Grid.SetColumn(details, 1);
+
+                var header = new StackLayout { Orientation = StackOrientation.Horizontal };
+
+                var title = new Label();
+                title.SetBinding(Label.TextProperty, new Binding("BinTypeId", converter: (IValueConverter)FindResource("BinTypeToTitleTextConverter")));
+                title.SetDynamicResource(Label.TextColorProperty, "Text");
+                header.Children.Add(title);
+
+                // The link text is resolved once per cell, with no service provider, rather than
+                // bound.
+                IMarkupExtension linkText = new CopyExtension { Key = "BinMoreInfoLinkText" };
+                var moreInfo = new Label
+                {
+                    Text = (string)linkText.ProvideValue(null),
+                    FontAttributes = FontAttributes.Bold
+                };
+                moreInfo.SetDynamicResource(Label.TextColorProperty, "Primary");
+                header.Children.Add(moreInfo);
+
+                details.Children.Add(header);
+
+                var schedule = new Label { FontAttributes = FontAttributes.Bold };
+                schedule.SetBinding(Label.TextProperty, new Binding("CollectionScheduleDescription"));
+                schedule.SetDynamicResource(Label.TextColorProperty, "Text");
+                details.Children.Add(schedule);
+
+                grid.Children.Add(details);
+
+                return new ViewCell { View = grid };
+            });
+        }
+
+        /// <summary>
+        /// Page resources are checked first so a page-level key overrides the application one; a
+        /// key missing from both throws from the application dictionary.
+        /// </summary>
+        private object FindResource(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return value;
+            return Application.Current.Resources[key];
+        }
+
         /// <summary>
         /// Builds the page in code; the loading grid is added to rootGrid last so it draws over the
         /// scroll view while IsLoading is true.
@@ -299,6 +386,179 @@ namespace PriteTia.Views
                 return value;
             }
             return Application.Current.Resources[key];
+        }
+
+        ViewCell CreateGroupHeaderCell ()
+        {
+            // The icon sits in the Auto-width column and the rest fills the star column. This way
+            // the readings in row 1 line up under the station name, not under the icon.
+            var grid = new Grid
+            {
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Auto },
+                    new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) },
+                },
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = GridLength.Auto },
+                },
+            };
+
+            var icon = new Label
+            {
+                Text = (string)GetStaticResource ("Water"),
+                Style = (Style)GetStaticResource ("Icomoon"),
+                FontSize = 26,
+                TextColor = Color.Transparent,
+                VerticalOptions = LayoutOptions.Center,
+            };
+            Grid.SetRow (icon, 0);
+            Grid.SetColumn (icon, 0);
+            grid.Children.Add (icon);
+
+            var header = new Label
+            {
+                FontAttributes = FontAttributes.Bold,
+            };
+            Grid.SetRow (header, 0);
+            Grid.SetColumn (header, 1);
+            // Binds to the group's GroupHeader and capitalises it through the converter.
+            header.SetBinding (Label.TextProperty, new Binding ("GroupHeader", converter: (IValueConverter)GetStaticResource ("CapitalizationConverter")));
+            // Uses a dynamic resource so the text colour follows runtime changes to the "Text"
+            // resource.
+            header.SetDynamicResource (Label.TextColorProperty, "Text");
+            grid.Children.Add (header);
+
+            var repeaterWaterTelemetryData = new RepeaterView<WaterTelemetryData>
+            {
+                StyleId = "repeaterWaterTelemetryData",
+            };
+            Grid.SetRow (repeaterWaterTelemetryData, 1);
+            Grid.SetColumn (repeaterWaterTelemetryData, 1);
+            // Each reading repeats from the same group's GroupData.
+            repeaterWaterTelemetryData.SetBinding (RepeaterView<WaterTelemetryData>.ItemsSourceProperty, new Binding ("GroupData"));
+            repeaterWaterTelemetryData.SetValue (RepeaterView<WaterTelemetryData>.ItemTemplateProperty, new DataTemplate (CreateWaterTelemetryItem));
+            grid.Children.Add (repeaterWaterTelemetryData);
+
+            return new ViewCell { View = grid };
+        }
+
+        /// <summary>
+        /// Builds one list row per item, so it is meant for a DataTemplate factory and runs once
+        /// per cell. The bindings resolve against each row's binding context, which must expose
+        /// Label, Value and Unit.
+        /// </summary>
+        object CreateWaterTelemetryItem()
+        {
+            var nameLabel = new Label();
+            nameLabel.SetBinding(Label.TextProperty, new Binding("Label"));
+            // A dynamic resource, unlike a static lookup, follows later changes to the "Text"
+            // theme entry, so a theme switch recolours existing rows.
+            nameLabel.SetDynamicResource(Label.TextColorProperty, "Text");
+
+            var separatorLabel = new Label()
+            {
+                Text = ":",
+                Margin = new Thickness(0, 0, 5, 0),
+            };
+            separatorLabel.SetDynamicResource(Label.TextColorProperty, "Text");
+
+            var valueLabel = new Label();
+            valueLabel.SetBinding(Label.TextProperty, new Binding("Value"));
+            valueLabel.SetDynamicResource(Label.TextColorProperty, "Text");
+
+            var unitLabel = new Label();
+            unitLabel.SetBinding(Label.TextProperty, new Binding("Unit"));
+            unitLabel.SetDynamicResource(Label.TextColorProperty, "Text");
+
+            return new ViewCell()
+            {
+                View = new StackLayout()
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    Spacing = 0,
+                    Children =
+                    {
+                        nameLabel,
+                        separatorLabel,
+                        valueLabel,
+                        unitLabel
+                    }
+                }
+            };
+        }
+
+        /// <summary>
+        /// Builds the row template for one external link: icon in an auto-width column, title
+        /// filling the rest. The cell's binding context is the link item, so "Type" and "Title"
+        /// resolve against it.
+        /// </summary>
+        private ViewCell CreateExternalLinkCell()
+        {
+            var cell = new ViewCell();
+
+            var grid = new Grid();
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            var tap = new TapGestureRecognizer();
+            // The command lives on the page's view model, not the item, so this binding's source
+            // is the page itself rather than the cell's context.
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ViewModel.ExternalLinkClickedCommand", source: this));
+            // "." passes the whole tapped link item as the command parameter.
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            grid.GestureRecognizers.Add(tap);
+
+            var iconLabel = new Label();
+            Grid.SetColumn(iconLabel, 0);
+            // If the converter key is missing, the cast yields null and the raw Type value is
+            // shown.
+            iconLabel.SetBinding(Label.TextProperty, new Binding("Type", converter: FindStaticResource("ExternalLinkTypeToIconConverter") as IValueConverter));
+            iconLabel.Style = FindStaticResource("Icomoon") as Style;
+            iconLabel.FontSize = 26;
+            iconLabel.SetDynamicResource(Label.TextColorProperty, "Primary");
+            iconLabel.VerticalOptions = LayoutOptions.Center;
+            grid.Children.Add(iconLabel);
+
+            var titleLabel = new Label();
+            Grid.SetColumn(titleLabel, 1);
+            titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
+            titleLabel.VerticalOptions = LayoutOptions.Center;
+            titleLabel.SetDynamicResource(Label.TextColorProperty, "Text");
+            grid.Children.Add(titleLabel);
+
+            cell.View = grid;
+            return cell;
+        }
+
+        /// <summary>
+        /// Page resources are checked before application resources, so a page-level key overrides
+        /// an app-wide one; returns null when neither has it.
+        /// </summary>
+        private object FindStaticResource(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return value;
+            if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
+                return value;
+            return null;
+        }
+
+        private sealed class BinCollectionItemTemplate : TemplateLoader<MyPlacePage>
+        {
+            internal object LoadDataTemplate() => root.CreateBinTemplate().CreateContent();
+        }
+
+        private sealed class WaterTelemetryItemTemplate : TemplateLoader<MyPlacePage>
+        {
+            internal object LoadDataTemplate() => root.CreateGroupHeaderCell();
+        }
+
+        private sealed class ExternalLinkItemTemplate : TemplateLoader<MyPlacePage>
+        {
+            internal object LoadDataTemplate() => root.CreateExternalLinkCell();
         }
     }
 }

@@ -1,6 +1,7 @@
+using FFImageLoading.Forms;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Commands;
-using MvvmCross.Converters;
+using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.Forms.Views;
 using MvvmCross.ViewModels;
 using MvvmCross.WeakSubscription;
@@ -15,11 +16,67 @@ using PriteTia.Models;
 using PriteTia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
+using Polygon = Xamarin.Forms.GoogleMaps.Polygon;
 
 namespace PriteTia.Views
 {
+    [MvxContentPagePresentation(WrapInNavigationPage = false)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ThingsToDoPage : BasePage<ThingsToDoViewModel>
     {
+        #region BindableProperties
+
+        /// <summary>
+        /// `new` hides any inherited field of the same name, so references through ThingsToDoPage
+        /// get this property. Defaults to 0 until a height is set or bound.
+        /// </summary>
+        public static new readonly BindableProperty NavigationBarHeightProperty =
+            BindableProperty.Create("NavigationBarHeight",
+                                    typeof(double),
+                                    typeof(ThingsToDoPage),
+                                    0d,
+                                    BindingMode.TwoWay
+            );
+
+        /// <summary>
+        /// Defaults to 270 so the picture area in the bottom sheet has a height before anything is
+        /// bound. TwoWay means a value the page sets is pushed back to the bound source.
+        /// </summary>
+        public static new readonly BindableProperty BottomSheetPictureHeightProperty =
+            BindableProperty.Create("BottomSheetPictureHeight",
+                                    typeof(double),
+                                    typeof(ThingsToDoPage),
+                                    270d,
+                                    BindingMode.TwoWay
+            );
+
+        /// <summary>
+        /// Both address flags default to false, so the address shows in neither the header nor the
+        /// body until one is set.
+        /// </summary>
+        public static new readonly BindableProperty IsBodyAddressVisibleProperty =
+            BindableProperty.Create("IsBodyAddressVisible",
+                                    typeof(bool),
+                                    typeof(ThingsToDoPage),
+                                    false,
+                                    BindingMode.TwoWay
+            );
+
+        /// <summary>
+        /// TwoWay, like the body flag, so the view model sees placement changes the page makes.
+        /// </summary>
+        public static new readonly BindableProperty IsHeaderAddressVisibleProperty =
+           BindableProperty.Create("IsHeaderAddressVisible",
+                                   typeof(bool),
+                                   typeof(ThingsToDoPage),
+                                   false,
+                                   BindingMode.TwoWay
+           );
+
+        #endregion
+
         #region Fields
 
         private readonly ToolbarItem _tiSearchToolbarItem;
@@ -60,6 +117,8 @@ namespace PriteTia.Views
         public ThingsToDoPage()
         {
             InitializeComponent();
+            ExternalLinksRepeater.ItemTemplate = CreateExternalLinkTemplate();
+            BottomSheetPicturesCarousel.ItemTemplate = new DataTemplate(new PictureTemplateLoader { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
 
             _tiSearchToolbarItem = new ToolbarItem
             {
@@ -447,5 +506,129 @@ namespace PriteTia.Views
             FeatureDescriptionWebView = null;
         }
         #endregion
+
+        private DataTemplate CreateExternalLinkTemplate()
+        {
+            // The factory runs once per realized row, so every row gets its own grid, labels and
+            // tap recognizer.
+            return new DataTemplate(() =>
+            {
+                var grid = new Grid();
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                // Icon column sizes to its content; the title takes all remaining width.
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+                var tapGesture = new TapGestureRecognizer();
+                // Command is bound with the page as source because each row's binding context is
+                // the link itself; without an explicit source the path would resolve against the
+                // link and find no command.
+                tapGesture.SetBinding(TapGestureRecognizer.CommandProperty,
+                    new Binding("ViewModel.FeatureExternalLinkClickedCommand", source: this));
+                // "." passes the whole link item for this row as the command parameter.
+                tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+                grid.GestureRecognizers.Add(tapGesture);
+
+                var iconLabel = new Label();
+                Grid.SetColumn(iconLabel, 0);
+                iconLabel.SetBinding(Label.TextProperty,
+                    new Binding("Type", converter: (IValueConverter)LookupStaticResource("ExternalLinkTypeToIconConverter")));
+                iconLabel.Margin = new Thickness(16, 0, 16, 0);
+                iconLabel.Style = (Style)LookupStaticResource("Icomoon");
+                iconLabel.FontSize = 20;
+                // Dynamic resource, so the icon colour follows later changes to "Primary".
+                iconLabel.SetDynamicResource(Label.TextColorProperty, "Primary");
+                iconLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
+                grid.Children.Add(iconLabel);
+
+                var titleLabel = new Label();
+                Grid.SetColumn(titleLabel, 1);
+                titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
+                titleLabel.FontSize = 16;
+                titleLabel.Margin = new Thickness(0, 0, 16, 0);
+                titleLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
+                grid.Children.Add(titleLabel);
+
+                return new ViewCell { View = grid };
+            });
+        }
+
+        /// <summary>
+        /// Page resources are checked first, then application resources; a key found in neither
+        /// makes the application dictionary indexer throw.
+        /// </summary>
+        private object LookupStaticResource(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return value;
+
+            return Application.Current.Resources[key];
+        }
+
+        private sealed class PictureTemplateLoader : TemplateLoader<ThingsToDoPage>
+        {
+            /// <summary>
+            /// Builds one picture cell: an image that fades while "IsLoading" is true, stacked
+            /// above a spinner shown only during the same loading state.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                var layout = new StackLayout
+                {
+                    VerticalOptions = LayoutOptions.FillAndExpand
+                };
+
+                var image = new CachedImage
+                {
+                    Aspect = Aspect.AspectFit,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    DownsampleToViewSize = true,
+                    RetryCount = 2
+                };
+                image.SetBinding(CachedImage.SourceProperty, "ImageSource");
+                // The height binding names an explicit source, so it reads from the element named
+                // "Me" rather than the item's binding context; if no such name is found the source
+                // is null.
+                image.SetBinding(VisualElement.HeightRequestProperty, new Binding("BottomSheetPictureHeight", source: FindByName("Me")));
+                image.SetBinding(CachedImage.FinishCommandProperty, "FinishCommand");
+
+                var fadeOut = new FadeOutBehaviour();
+                fadeOut.SetBinding(FadeOutBehaviour.IsVisibleProperty, "IsLoading");
+                image.Behaviors.Add(fadeOut);
+
+                layout.Children.Add(image);
+
+                var loadingIndicator = new ActivityIndicator
+                {
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.CenterAndExpand
+                };
+                loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, "IsLoading");
+                loadingIndicator.SetBinding(VisualElement.IsVisibleProperty, "IsLoading");
+
+                layout.Children.Add(loadingIndicator);
+
+                return layout;
+            }
+
+            /// <summary>
+            /// Returns the first match from the first bindable parent whose name scope holds the
+            /// name, or null when none does; non-bindable parents are skipped.
+            /// </summary>
+            private object FindByName(string name)
+            {
+                foreach (var value in parentValues)
+                {
+                    if (value is BindableObject bindable)
+                    {
+                        var found = NameScope.GetNameScope(bindable)?.FindByName(name);
+                        if (found != null)
+                            return found;
+                    }
+                }
+
+                return null;
+            }
+        }
     }
 }

@@ -1,5 +1,8 @@
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("PriteTia")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(PriteTia.Droid.CustomEffects.SearchBarEffect), "SearchBarEffect")]
+
 namespace PriteTia.Droid.CustomEffects
 {
     /// <summary>

@@ -7,14 +7,16 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 using App = Android.App.Application;
 
+[assembly: ExportRenderer(typeof(Frame), typeof(PriteTia.Droid.CustomRenderers.CustomCardViewRenderer))]
+
 namespace PriteTia.Droid.CustomRenderers
 {
     //Rounds corners for the native shadow caster for frame on Android
-    public class CustomCardViewRenderer : FrameRenderer
+    public class CustomCardViewRenderer : Xamarin.Forms.Platform.Android.AppCompat.FrameRenderer
     {
 
         //There are two required constructors to create a renderer
-        protected CustomCardViewRenderer(IntPtr javaReference, JniHandleOwnership transfer) : base(App.Context)
+        protected CustomCardViewRenderer(IntPtr javaReference, JniHandleOwnership transfer) : base(Android.App.Application.Context)
         {
         }
         public CustomCardViewRenderer(Context context) : base(context) {

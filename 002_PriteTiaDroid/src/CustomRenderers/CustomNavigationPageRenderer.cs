@@ -3,6 +3,8 @@ using Android.Content.Res;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(PriteTia.Droid.CustomRenderers.CustomNavigationPageRenderer))]
+
 namespace PriteTia.Droid.CustomRenderers
 {
     //Custom handling for the navigation page. Mostly to ensure that the correct nav bar size is set in the app

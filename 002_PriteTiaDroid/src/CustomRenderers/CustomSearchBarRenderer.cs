@@ -5,6 +5,8 @@ using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.SearchBar), typeof(PriteTia.Droid.CustomRenderers.CustomSearchBarRenderer))]
+
 namespace PriteTia.Droid.CustomRenderers
 {
     //Rendering for withing the searchbar

@@ -9,6 +9,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using WebView = Android.Webkit.WebView;
 
+[assembly: ExportRenderer(typeof(ExtendableWebView), typeof(PriteTia.Droid.CustomRenderers.ExtendableWebViewRenderer))]
+
 namespace PriteTia.Droid.CustomRenderers
 {
     //Custom Renderer for webviews. Allows for native events and autosizing

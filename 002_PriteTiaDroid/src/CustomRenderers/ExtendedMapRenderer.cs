@@ -4,6 +4,8 @@ using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.GoogleMaps.Android;
 using PriteTia.CustomControls;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ExtendedMap), typeof(PriteTia.Droid.CustomRenderers.ExtendedMapRenderer))]
+
 namespace PriteTia.Droid.CustomRenderers
 {
     //Map renderer to render map native events

@@ -4,6 +4,8 @@ using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 using EditText = Android.Widget.EditText;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ReportEditor), typeof(PriteTia.Droid.CustomRenderers.ReportEditorRenderer))]
+
 namespace PriteTia.Droid.CustomRenderers
 {
     //Custom Renderer to handle the outlining and background colour of the report page editor

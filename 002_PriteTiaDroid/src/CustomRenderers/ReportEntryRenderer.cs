@@ -2,6 +2,8 @@ using PriteTia.ViewModels;
 using Android.Content;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(PriteTia.CustomControls.ReportEntry), typeof(PriteTia.Droid.CustomRenderers.ReportEntryRenderer))]
+
 namespace PriteTia.Droid.CustomRenderers
 {
     //Custom Renderer to handle the outlining and background colour of the report screen entry fields

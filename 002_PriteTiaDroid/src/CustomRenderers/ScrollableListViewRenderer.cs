@@ -6,6 +6,8 @@ using System.Net.Http.Headers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ScrollableListView), typeof(PriteTia.Droid.CustomRenderers.ScrollableListViewRenderer))]
+
 namespace PriteTia.Droid.CustomRenderers
 {
     public class ScrollableListViewRenderer :ListViewRenderer

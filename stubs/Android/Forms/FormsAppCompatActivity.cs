@@ -1,0 +1,121 @@
+// Stands in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: it hosts the Forms Application, sends its
+// start, sleep and resume, routes the back key to the page on top and the night mode to RequestedThemeChanged,
+// and creates the app's exported renderers for the elements on screen after each turn of the main loop.
+using System;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Android.Content.Res;
+using StandIns;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : global::AndroidX.AppCompat.App.AppCompatActivity
+    {
+        private static readonly ConditionalWeakTable<Element, IVisualElementRenderer> Renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
+        private Application _application;
+        private bool _started;
+        private bool _paused;
+
+        protected FormsAppCompatActivity()
+        {
+        }
+
+        public static int TabLayoutResource { get; set; }
+        public static int ToolbarResource { get; set; }
+
+        protected void LoadApplication(Application application)
+        {
+            _application = application ?? throw new ArgumentNullException(nameof(application));
+            Application.Current = application;
+            MainLoop.Idle -= OnIdle;
+            MainLoop.Idle += OnIdle;
+            if (State >= LifecycleState.Started && !_started)
+            {
+                _started = true;
+                application.SendStart();
+            }
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            if (_application != null && !_started)
+            {
+                _started = true;
+                _application.SendStart();
+            }
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (_paused)
+            {
+                _paused = false;
+                _application?.SendResume();
+            }
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            _paused = true;
+            _application?.SendSleep();
+        }
+
+        protected override void OnDestroy()
+        {
+            MainLoop.Idle -= OnIdle;
+            base.OnDestroy();
+        }
+
+        /// <summary>The top modal page, else the main page, handles the key (pops); if nothing does, the activity finishes.</summary>
+        public override void OnBackPressed()
+        {
+            var page = _application?.MainPage;
+            var modal = page?.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                {
+                    page.Navigation.PopModalAsync();
+                }
+                return;
+            }
+            if (page == null || !page.SendBackButtonPressed())
+            {
+                base.OnBackPressed();
+            }
+        }
+
+        public override void OnConfigurationChanged(Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            _application?.TriggerThemeChanged(new AppThemeChangedEventArgs(_application.RequestedTheme));
+        }
+
+        // The platform's view of the screen: every element of the page tree gets its exported renderer once.
+        private void OnIdle(object sender, EventArgs e)
+        {
+            if (_application?.MainPage != null && !IsFinishing)
+            {
+                Render(_application.MainPage);
+            }
+        }
+
+        private void Render(Element element)
+        {
+            if (element is VisualElement visual && !Renderers.TryGetValue(element, out _)
+                && Registrar.Registered.GetHandlerType(element.GetType()) != null)
+            {
+                Renderers.Add(element, null);
+                Renderers.AddOrUpdate(element, Platform.CreateRendererWithContext(visual, this));
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                Render(child);
+            }
+        }
+    }
+}

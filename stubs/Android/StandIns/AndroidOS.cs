@@ -1,0 +1,128 @@
+// Stands in for the Android OS's part in running an app: it reads the app's manifest attributes, creates the
+// Application and the launcher activity, drives their lifecycle and delivers intents, the back key and
+// configuration changes, always on the main-thread loop (StandIns.MainLoop).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.Runtime;
+
+namespace StandIns
+{
+    public static class AndroidOS
+    {
+        private static readonly List<Activity> Activities = new List<Activity>();
+
+        /// <summary>The running app's Application, once started.</summary>
+        public static Application Application { get; private set; }
+
+        /// <summary>The activity on top of the screen; null before the start or after the app closed.</summary>
+        public static Activity TopActivity => Activities.LastOrDefault();
+
+        /// <summary>True once the user left the app (its last activity finished).</summary>
+        public static bool AppClosed { get; private set; }
+
+        /// <summary>
+        /// Queues the app's start on the main loop: creates the app's [Application] class (handle constructor) and calls
+        /// OnCreate, then the [Activity(MainLauncher = true)] class with an Intent (ACTION_VIEW of deepLink when given,
+        /// else ACTION_MAIN) and calls OnCreate(null), OnStart and OnResume. Run the loop to let it happen.
+        /// </summary>
+        public static void Start(Assembly app, string deepLink = null)
+        {
+            MainLoop.Post(() =>
+            {
+                AppClosed = false;
+                if (Application == null)
+                {
+                    var type = app.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+                    Application = (Application)Activator.CreateInstance(type, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                    Application.Context = Application;
+                    Application.OnCreate();
+                }
+                Launch(LauncherActivity(app), LinkIntent(deepLink));
+            });
+        }
+
+        /// <summary>Queues the opening of a link (pritetia://...) as the OS would: to the running single-task activity's OnNewIntent, else a new launch.</summary>
+        public static void OpenLink(Assembly app, string link)
+        {
+            MainLoop.Post(() =>
+            {
+                var type = LauncherActivity(app);
+                var running = Activities.LastOrDefault(a => a.GetType() == type);
+                if (running != null && type.GetCustomAttribute<ActivityAttribute>().LaunchMode == LaunchMode.SingleTask)
+                {
+                    running.PerformNewIntent(LinkIntent(link));
+                }
+                else
+                {
+                    Launch(type, LinkIntent(link));
+                }
+            });
+        }
+
+        /// <summary>Queues a press of the device's back key (to the top activity's OnBackPressed).</summary>
+        public static void Back() => MainLoop.Post(() => TopActivity?.OnBackPressed());
+
+        /// <summary>Forgets the app (between tests).</summary>
+        public static void Reset()
+        {
+            Activities.Clear();
+            Application = null;
+            Application.Context = null;
+            AppClosed = false;
+        }
+
+        private static Type LauncherActivity(Assembly app) =>
+            app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+
+        private static Intent LinkIntent(string link) =>
+            string.IsNullOrEmpty(link) ? new Intent(Intent.ActionMain) : new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(link));
+
+        private static void Launch(Type type, Intent intent)
+        {
+            var activity = (Activity)Activator.CreateInstance(type);
+            activity.Intent = intent;
+            Activities.Add(activity);
+            activity.PerformCreate(null);
+            activity.PerformStart();
+            activity.PerformResume();
+        }
+
+        // Activity.Finish: the activity leaves the screen on the loop's next turn.
+        internal static void Finished(Activity activity)
+        {
+            MainLoop.Post(() =>
+            {
+                if (!Activities.Remove(activity))
+                {
+                    return;
+                }
+                activity.PerformPause();
+                activity.PerformStop();
+                activity.PerformDestroy();
+                AppClosed = Activities.Count == 0;
+            });
+        }
+
+        // Context.StartActivity with an intent for another app (settings, browser...): the device opens it.
+        internal static void StartActivity(Intent intent)
+        {
+            var action = intent.Action ?? "";
+            DeviceState.RecordOpened(action.StartsWith("android.settings.") ? "settings: " + action.Substring(17) : "activity: " + intent);
+        }
+
+        // The activity declares UiMode in ConfigurationChanges, so a night mode change reaches OnConfigurationChanged.
+        internal static void ConfigurationChanged(AndroidX.AppCompat.App.AppCompatActivity activity)
+        {
+            MainLoop.Post(() => activity.OnConfigurationChanged(new Configuration
+            {
+                UiMode = activity.Delegate.IsNight ? UiMode.NightYes : UiMode.NightNo
+            }));
+        }
+    }
+}
