@@ -68,9 +68,13 @@ namespace StandIns
         /// <summary>Queues a press of the device's back key (to the top activity's OnBackPressed).</summary>
         public static void Back() => MainLoop.Post(() => TopActivity?.OnBackPressed());
 
-        /// <summary>Forgets the app (between tests).</summary>
+        /// <summary>Destroys the app's activities and forgets the app (between tests; call on the main thread).</summary>
         public static void Reset()
         {
+            foreach (var activity in Activities.ToList())
+            {
+                activity.PerformDestroy();
+            }
             Activities.Clear();
             Application = null;
             Application.Context = null;
