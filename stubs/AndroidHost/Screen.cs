@@ -67,6 +67,12 @@ namespace AndroidHost
                 case "type":
                     var parts = Regex.Match(argument, @"^(\S+)\s?(.*)$");
                     return Type(parts.Groups[1].Value, parts.Groups[2].Value);
+                case "enter":
+                    // The keyboard's action key (search, done) on the search bar or entry with that name.
+                    var field = Find(argument);
+                    (field as ISearchBarController)?.OnSearchButtonPressed();
+                    (field as Entry)?.SendCompleted();
+                    return field is SearchBar || field is Entry ? null : $"no search bar or entry called \"{argument}\" on the screen";
                 case "back":
                     AndroidOS.Back();
                     return null;
@@ -76,10 +82,14 @@ namespace AndroidHost
                 case "online":
                     DeviceState.IsOnline = true;
                     return null;
+                case "theme":
+                    // The system's light/dark setting: theme light | theme dark.
+                    AndroidOS.SetSystemTheme(argument.Equals("dark", StringComparison.OrdinalIgnoreCase) ? "Dark" : "Light");
+                    return null;
                 case "":
                     return null;
                 default:
-                    return $"unknown command: {line} (tap <text or name>, type <name> <text>, back, offline, online, quit)";
+                    return $"unknown command: {line} (tap <text or name>, type <name> <text>, enter <name>, back, offline, online, theme light|dark, quit)";
             }
         }
 
@@ -272,7 +282,7 @@ namespace AndroidHost
                     var rows = list.IsGroupingEnabled
                         ? Enumerable.Range(0, templated.Count).Select(templated.GetGroup).SelectMany(g => new[] { g.HeaderContent }.Concat(g))
                         : templated;
-                    return new[] { list.Header as Element }.Concat(rows).Concat(new[] { list.Footer as Element }).Where(e => e != null).ToList();
+                    return new[] { ((IListViewController)list).HeaderElement }.Concat(rows).Concat(new[] { ((IListViewController)list).FooterElement }).Where(e => e != null).ToList();
                 case ViewCell cell:
                     return new[] { cell.View }.Where(v => v != null);
                 case ItemsView items when items.ItemTemplate != null && items.ItemsSource != null:

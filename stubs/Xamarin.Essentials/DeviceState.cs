@@ -185,7 +185,9 @@ namespace StandIns
             PhotoPath = null;
             NotificationsAllowed = true;
             LocationEnabled = true;
+            (Latitude, Longitude) = (-31.9523, 115.8613);
             SystemTheme = "Light";
+            _pushToken = "device-push-token-1";
         }
     }
 }

@@ -1,4 +1,11 @@
+using System;
 using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using MvvmCross.Navigation;
+using Plugin.Settings;
+using PriteTia.Helpers;
+using PriteTia.Models;
 using PriteTia.ViewModels;
 using PriteTia.Views;
 using StandIns;
@@ -6,7 +13,7 @@ using Xunit;
 
 namespace PriteTia.Tests
 {
-    /// <summary>A1 start-up routing and A2 the device session.</summary>
+    /// <summary>A1 start-up routing, A2 the device session and A7 deep links.</summary>
     public class StartupTests
     {
         [Fact]
@@ -26,6 +33,98 @@ namespace PriteTia.Tests
             var phone = Phone.Start(sameDevice: first);
 
             phone.Until(() => phone.Page is HomePage, "the home page");
+        }
+
+        private const string EventLink = "pritetia://EventDetails/?eventSummaryId=3001&eventOccurrenceId=4001";
+
+        [Fact]
+        public void OfflineStartSkipsTheIntroductionAndTheLink()
+        {
+            var phone = Phone.Start(EventLink, device: () => DeviceState.IsOnline = false);
+
+            phone.Until(() => phone.Page is AppOfflinePage, "the offline page");
+            Assert.Empty(Phone.Requests("POST", "/session"));
+            phone.Network(true);
+            phone.Until(() => phone.Page is HomePage, "the home page");
+        }
+
+        [Fact]
+        public void LinkOnTheFirstRunWaitsBehindTheIntroductionUntilTheNextRun()
+        {
+            var first = Phone.Start(EventLink);
+            Assert.IsType<OnBoardingPage>(first.Page);
+            first.Tap("Skip");
+            first.Tap("Continue");
+            first.Tap("Done");
+            first.Until(() => first.Page is HomePage, "the home page");
+
+            var phone = Phone.Start(sameDevice: first);
+
+            phone.Until(() => phone.Page is EventDetailsPage, "the event");
+            phone.See("Rusty's Markets");
+        }
+
+        [Theory]
+        [InlineData("pritetia://EventDetails/?eventSummaryId=3001&eventOccurrenceId=4001", "Rusty's Markets")]
+        [InlineData("pritetia://EventDetails/?eventId=3006&eventOccurrenceId=4051", "Cairns Festival")]
+        public void LinkOnALaterRunOpensTheEvent(string link, string name)
+        {
+            var phone = Phone.Start(link, Phone.StartAtHome());
+
+            phone.Until(() => phone.Page is EventDetailsPage, "the event");
+            phone.See(name);
+        }
+
+        [Fact]
+        public void HomeLinkOpensMyPlaceOnceAnAddressIsSet()
+        {
+            var phone = Phone.Start("pritetia://Home", MyPlaceTests.AtMyPlace());
+
+            phone.Until(() => phone.Page is MyPlacePage, "My Place");
+        }
+
+        [Theory]
+        [InlineData("pritetia://EventDetails/?eventSummaryId=1&eventOccurrenceId=2", typeof(EventDetailsViewModel))]
+        [InlineData("pritetia://EventDetails?eventOccurrenceId=2&eventSummaryId=1", typeof(EventDetailsViewModel))]
+        [InlineData("pritetia://EventDetails/?eventId=1&eventOccurrenceId=2", typeof(Navigation.EventDetailsNavigationFacade))]
+        [InlineData("pritetia://Home", typeof(Navigation.HomeNavigationFacade))]
+        [InlineData("pritetia://home/", typeof(Navigation.HomeNavigationFacade))]
+        [InlineData("pritetia://EventDetails/", null)]
+        [InlineData("pritetia://Homes", null)]
+        [InlineData("https://example.org/events/3001", null)]
+        public void RoutesSendEachLinkFormToItsTarget(string url, Type target)
+        {
+            var routes = typeof(CoreApp).Assembly.GetCustomAttributes<MvxNavigationAttribute>();
+
+            Assert.Equal(target, routes.FirstOrDefault(r => Regex.IsMatch(url, r.UriRegex, RegexOptions.IgnoreCase))?.ViewModelOrFacade);
+        }
+
+        [Fact]
+        public void NewDeviceSettingsSayFirstRunWithNoSessionOrToken()
+        {
+            DeviceState.DataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pritetia-tests", Guid.NewGuid().ToString("N"));
+            var settings = new HelperSettings(CrossSettings.Current);
+
+            Assert.False(settings.OnboardingViewed || settings.AutoTheme || settings.AppOfflineShown || settings.LoadingDeviceKey);
+            Assert.Equal("", settings.DeviceKey + settings.PushTokenRegistration + settings.PushTokenRegistrationDate);
+            Assert.Equal(Theme.Default, settings.AppThemePreference);
+            Assert.Equal("", settings.AppSettings.GetValueOrDefault("NavigationURL", string.Empty));
+        }
+
+        [Theory]
+        [InlineData(10, true)]
+        [InlineData(3, false)]
+        public void StartUpRefreshesAPushTokenRegisteredOverAWeekAgo(int daysAgo, bool refreshed)
+        {
+            var first = Phone.StartAtHome();
+            var patches = Phone.Requests("PATCH", "/session").Length;
+
+            var phone = Phone.Start(sameDevice: first, device: () =>
+                new HelperSettings(CrossSettings.Current).PushTokenRegistrationDate = DateTime.Now.AddDays(-daysAgo).ToString());
+
+            phone.Until(() => phone.Page is HomePage, "the home page");
+            phone.Settle();
+            Assert.Equal(refreshed, Phone.Requests("PATCH", "/session").Length > patches);
         }
     }
 }

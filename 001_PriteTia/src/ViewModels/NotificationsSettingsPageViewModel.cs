@@ -30,7 +30,7 @@ namespace PriteTia.ViewModels
 		private readonly IHelperSettings _helperSettings;
 		private readonly IAppStateService _appStateService;
 		private readonly ILoadingDialogService _loadingDialogService;
-		private readonly CancellationTokenSource _cts;
+		private CancellationTokenSource _cts;
 		private readonly IMvxNavigationService _navigationService;
 		private readonly IMvxLog _mvxLog;
 		private readonly IUrlService _urlService;
@@ -319,14 +319,14 @@ namespace PriteTia.ViewModels
 		public override void ViewAppearing()
 		{
 			base.ViewAppearing();
+			if (_cts.IsCancellationRequested) _cts = new CancellationTokenSource();
 
 			_finishedLoading = true;
 		}
 
 		public override void ViewDisappearing()
 		{
-			// Cancels pending preference calls. The source is never recreated, so calls made after
-			// this point start already cancelled.
+			// Cancels pending preference calls; ViewAppearing makes a fresh source for later ones.
 			_cts.Cancel();
 			base.ViewDisappearing();
 		}

@@ -48,7 +48,14 @@ namespace StandIns
         }
 
         /// <summary>Queues the opening of a link (pritetia://...) as the OS would: to the running single-task activity's OnNewIntent, else a new launch.</summary>
-        public static void OpenLink(Assembly app, string link)
+        public static void OpenLink(Assembly app, string link) => Deliver(app, LinkIntent(link));
+
+        /// <summary>Queues the user's tap on a notification shown by the app: its data reach the launcher activity as the intent's extras.</summary>
+        public static void TapNotification(Assembly app, IDictionary<string, object> data) =>
+            Deliver(app, data.Aggregate(new Intent(Intent.ActionMain), (intent, pair) => intent.PutExtra(pair.Key, pair.Value?.ToString())));
+
+        // An intent for the launcher activity: to the running single-task activity's OnNewIntent, else a new launch.
+        private static void Deliver(Assembly app, Intent intent)
         {
             MainLoop.Post(() =>
             {
@@ -56,14 +63,21 @@ namespace StandIns
                 var running = Activities.LastOrDefault(a => a.GetType() == type);
                 if (running != null && type.GetCustomAttribute<ActivityAttribute>().LaunchMode == LaunchMode.SingleTask)
                 {
-                    running.PerformNewIntent(LinkIntent(link));
+                    running.PerformNewIntent(intent);
                 }
                 else
                 {
-                    Launch(type, LinkIntent(link));
+                    Launch(type, intent);
                 }
             });
         }
+
+        /// <summary>Queues the user's switch of the system's light/dark setting ("Light" or "Dark"): the running activities get the configuration change.</summary>
+        public static void SetSystemTheme(string theme) => MainLoop.Post(() =>
+        {
+            DeviceState.SystemTheme = theme;
+            Activities.OfType<AndroidX.AppCompat.App.AppCompatActivity>().ToList().ForEach(ConfigurationChanged);
+        });
 
         /// <summary>Queues a press of the device's back key (to the top activity's OnBackPressed).</summary>
         public static void Back() => MainLoop.Post(() => TopActivity?.OnBackPressed());
