@@ -153,7 +153,14 @@ namespace PriteTia.Droid
 
         private void SetAppTheme(Theme theme)
         {
-            // Any value other than Light selects dark mode.
+            // With Automatic on the activity follows the system, or its light/dark switches would
+            // never reach RequestedThemeChanged. Otherwise any value other than Light selects dark mode.
+            if (Mvx.IoCProvider.Resolve<IHelperSettings>().AutoTheme)
+            {
+                Delegate.SetLocalNightMode(AndroidX.AppCompat.App.AppCompatDelegate.ModeNightFollowSystem);
+                return;
+            }
+
             if (theme == Models.Theme.Light)
             {
                 Delegate.SetLocalNightMode(AndroidX.AppCompat.App.AppCompatDelegate.ModeNightNo);

@@ -31,7 +31,8 @@ namespace MonkeyCache.SQLite
         public T Get<T>(string key)
         {
             var entry = Read(key);
-            return entry == null ? default : JsonConvert.DeserializeObject<T>(entry.Contents);
+            // Replace: a list written under two names (an alias property) comes back once, as it was stored.
+            return entry == null ? default : JsonConvert.DeserializeObject<T>(entry.Contents, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
         }
 
         public void Add<T>(string key, T data, TimeSpan expireIn, string eTag = null)

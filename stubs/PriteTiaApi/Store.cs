@@ -427,7 +427,7 @@ namespace PriteTiaApi
                 .Take(20).Select(AddressBody).ToList();
         }
 
-        public static object News(string baseUrl) => Seed.News.OrderBy(n => -n.DayOffset).Select(n => new
+        public static object News(string baseUrl) => Seed.News.Select(n => new
         {
             id = n.Id,
             headline = n.Headline,

@@ -31,6 +31,9 @@ namespace Xamarin.Essentials
 
         public static NetworkAccess NetworkAccess => DeviceState.IsOnline ? NetworkAccess.Internet : NetworkAccess.None;
 
+        // The app's process ends between runs (DeviceState.Reset): its handlers go with it.
+        internal static void Reset() => _changed = null;
+
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged
         {
             add => _changed += value;

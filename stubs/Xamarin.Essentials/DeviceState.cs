@@ -188,6 +188,7 @@ namespace StandIns
             (Latitude, Longitude) = (-31.9523, 115.8613);
             SystemTheme = "Light";
             _pushToken = "device-push-token-1";
+            Xamarin.Essentials.Connectivity.Reset();
         }
     }
 }

@@ -54,7 +54,7 @@ namespace PriteTia.Tests
             var later = Phone.Start(sameDevice: phone);
             later.Until(() => later.Page is HomePage, "the home page");
             Assert.True(Dark && AndroidNight);
-            AtSettings(later).Tap("Light");
+            AtSettings(later).Tap("tap#1");
             later.Until(() => !Dark && !AndroidNight, "the light theme");
         }
 
@@ -63,14 +63,14 @@ namespace PriteTia.Tests
         {
             var phone = AtSettings();
 
+            phone.Tap("swAuto");
             AndroidOS.SetSystemTheme("Dark");
-            phone.Settle();
-            Assert.False(Dark);
+            phone.Until(() => Dark, "the system's dark theme");
 
             phone.Tap("swAuto");
-            phone.Until(() => Dark, "the system's dark theme");
             AndroidOS.SetSystemTheme("Light");
-            phone.Until(() => !Dark, "the system's light theme");
+            phone.Settle();
+            Assert.True(Dark);
         }
 
         [Fact]

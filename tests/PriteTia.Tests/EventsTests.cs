@@ -1,38 +1,225 @@
 using System;
 using System.Linq;
+using PriteTia.Helpers;
+using PriteTia.Models;
 using PriteTia.ViewModels;
-using Xamarin.Forms;
-using Xamarin.Forms.Internals;
+using PriteTia.Views;
+using PriteTiaApi;
+using StandIns;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace PriteTia.Tests
 {
+    /// <summary>B8 What's On by month, B9 event search, B10 event categories, B11 event details; the date and grouping rules.</summary>
     public class EventsTests
     {
-        private readonly ITestOutputHelper _out;
-        public EventsTests(ITestOutputHelper o) => _out = o;
+        // The page's toolbar: categories, month picker, search. While a search is open only the search item is enabled (toolbar#1).
+        private const string Categories = "toolbar#1", Calendar = "toolbar#2", Search = "toolbar#3";
 
-        [Fact]
-        public void Debug()
+        private static Phone WhatsOn()
         {
             var phone = Phone.StartAtHome();
             phone.Tap("What's On");
             phone.See("Featured event");
+            return phone;
+        }
+
+        private static DateTime MonthEnd(DateTime d) => new DateTime(d.Year, d.Month, 1).AddMonths(1).AddDays(-1);
+
+        /// <summary>The month's query the server received: from its start (today in the current month) to its last day.</summary>
+        private static void AskedFor(Phone phone, DateTime start, string categories = "&categoryId=51&categoryId=52&categoryId=53&categoryId=54&categoryId=55") =>
+            phone.Until(() => Phone.Requests("GET", $"/event-summaries?startDate={start:yyyy-M-d}&endDate={MonthEnd(start):yyyy-M-d}{categories}").Any(r => r.Status == 200 || r.Status == 304),
+                $"the events of {start:MMMM} asked for");
+
+        private static void Enter(Phone phone, string name) => phone.Until(() => phone.Screen.Execute("enter " + name) == null, "the search key");
+
+        [Fact]
+        public void MonthShowsTheServersEventsByDayAndTheArrowsAndPickerChangeIt()
+        {
+            var phone = WhatsOn();
+            var today = DateTime.Today;
+            AskedFor(phone, today);
+            var vm = phone.ViewModel<PublicEventsPageViewModel>();
+            Assert.Equal(4001, vm.FeaturedEventModel.EventOccurrence.Id);
+            Assert.Equal(new[] { 4001, 4011 }, vm.ResultEvents[0].Select(e => e.EventOccurrence.Id));
+            Assert.Matches("(?s)Today.*Rusty's Markets.*Twilight Concert", phone.Text);
+            Assert.DoesNotContain("Previous month", phone.Text);
+
+            var next = new DateTime(today.Year, today.Month, 1).AddMonths(1);
+            phone.Tap("Next month");
+            AskedFor(phone, next);
+            phone.See(vm.ResultEvents[0].Date.ToString("dddd d MMMM"));
+            Assert.All(vm.ResultEvents, d => Assert.Equal(next.Month, d.Date.Month));
+            phone.Tap("Previous month");
+            phone.See("Today");
+            Assert.DoesNotContain("Previous month", phone.Text);
+
+            var picked = next.AddMonths(1);
+            phone.Tap(Calendar);
+            phone.Tap(picked.ToString("MMMM"));
+            phone.Tap(picked.Year.ToString());
+            AskedFor(phone, picked);
+            phone.See("Previous month");
+        }
+
+        [Fact]
+        public void SearchNeedsThreeLettersGroupsItsHitsSaysWhenNoneAndClosingShowsTheMonth()
+        {
+            var phone = WhatsOn();
+            phone.Tap(Search);
+            phone.Type("search#1", "ma");
+            Enter(phone, "search#1");
+            Assert.Empty(Phone.Requests("GET", "/event-summaries/search"));
+
+            phone.Type("search#1", "zzz");
+            Enter(phone, "search#1");
+            phone.See(Copy.PublicEventsNoResultsSearch);
+
+            phone.Type("search#1", "market");
+            Enter(phone, "search#1");
+            phone.See("Rusty's Markets");
+            Assert.Single(Phone.Requests("GET", "/event-summaries/search?search=market"));
+            var days = phone.ViewModel<PublicEventsPageViewModel>().ResultEvents;
+            Assert.True(days.Count > 1 && days.All(d => d.All(e => e.EventSummary.Id == 3001)), phone.Text);
+
             phone.Tap("toolbar#1");
-            phone.See("Markets");
-            var vm = phone.ViewModel<EventsSettingsPageViewModel>();
-            _out.WriteLine($"groups {vm.PublicEventCategories.Count} items {vm.PublicEventCategories.Sum(g => g.Count)}");
-            var lv = (ListView)((Grid)((ContentPage)phone.Page).Content).Children[1];
-            ITemplatedItemsList<Cell> t = lv.TemplatedItems; _out.WriteLine($"templated {t.Count} g0 {t.GetGroup(0).Count}");
-            _out.WriteLine(phone.Text);
-            phone.Tap("Markets");
-            _out.WriteLine($"templated {t.Count} g0 {t.GetGroup(0).Count}");
-            _out.WriteLine(phone.Text);
-            phone.Tap("Sport");
-            _out.WriteLine(phone.Text);
+            phone.See("Twilight Concert");
+            Assert.DoesNotContain("search#1", phone.Text);
+        }
+
+        [Fact]
+        public void CategoriesAllOffWarnAndEmptyTheListThenTheChosenOnesAreAskedFor()
+        {
+            var phone = WhatsOn();
+            phone.Tap(Categories);
+            foreach (var category in new[] { "Markets", "Arts & culture", "Sport & fitness", "Family & kids", "Council meetings" })
+            {
+                phone.Tap(category);
+            }
+            phone.See(Copy.NoEventCategorySelectedMessage);
+            var asked = Phone.Requests("GET", "/event-summaries?").Length;
             phone.Back();
-            _out.WriteLine(phone.Text);
+            phone.See(Copy.PublicEventsNoResultsText);
+            Assert.Equal(asked, Phone.Requests("GET", "/event-summaries?").Length);
+
+            phone.Tap(Categories);
+            phone.Tap("Markets");
+            phone.Tap("Family & kids");
+            Assert.DoesNotContain(Copy.NoEventCategorySelectedMessage, phone.Text);
+            phone.Back();
+            AskedFor(phone, DateTime.Today, "&categoryId=51&categoryId=54");
+            phone.See("Rusty's Markets");
+            Assert.DoesNotContain("Twilight Concert", phone.Text);
+        }
+
+        [Fact]
+        public void DetailsFromTheListSetAReminderOnTheServerAndOpenMapWebsiteShareAndCall()
+        {
+            var phone = WhatsOn();
+            phone.Tap("Twilight Concert");
+            phone.Until(() => phone.Page is EventDetailsPage, "the event page");
+            phone.See("Bring a picnic rug");
+            phone.Tap("Reminder");
+            phone.Until(() => Phone.Requests("POST", "/event-subscription/4011").Any(r => r.Status == 204), "the reminder set");
+            phone.See("[switch#1] on");
+            phone.Tap("Reminder");
+            phone.Until(() => Phone.Requests("DELETE", "/event-subscription/4011").Any(r => r.Status == 204), "the reminder removed");
+            phone.See("[switch#1] off");
+
+            phone.Tap("38-40 Sheridan Street");
+            phone.Tap("example.org");
+            phone.Tap("toolbar#1");
+            Assert.Equal(new[]
+            {
+                "browser: https://www.google.com.au/maps/search/?api=1&query=38-40 Sheridan Street, Cairns City",
+                "browser: https://example.org/events/3002",
+                "share: Twilight Concert – Munro Martin Parklands https://example.org/events/3002"
+            }, DeviceState.Opened);
+
+            phone.Back();
+            phone.Tap("Featured event");
+            phone.See("07 4040 2705");
+            phone.Tap("07 4040 2705");
+            Assert.Equal("call: 07 4040 2705 (Rusty's Markets)", DeviceState.Opened.Last());
+        }
+
+        [Fact]
+        public void AReminderTheServerCannotTakeSwitchesBack()
+        {
+            var phone = WhatsOn();
+            phone.Tap("Twilight Concert");
+            phone.See("Bring a picnic rug");
+            ApiServer.StopAsync().GetAwaiter().GetResult();
+            try
+            {
+                phone.Tap("Reminder");
+                phone.See("[switch#1] off");
+            }
+            finally
+            {
+                ApiServer.StartAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
+        public void AMissingEventIsToldThenHome()
+        {
+            var phone = Phone.Start("pritetia://EventDetails/?eventSummaryId=3001&eventOccurrenceId=4999", Phone.StartAtHome());
+            phone.See(Copy.TheEventDoesNotExistMessage);
+            phone.Tap("OK");
+            phone.Until(() => phone.Page is HomePage, "the home page");
+        }
+
+        [Theory]
+        [InlineData("2026-03-14", "2026-03-20", "2026-03-14", "2026-03-31")] // the current month starts today
+        [InlineData("2026-03-14", "2026-04-02", "2026-04-01", "2026-04-30")]
+        [InlineData("2026-12-31", "2027-02-10", "2027-02-01", "2027-02-28")]
+        [InlineData("2028-01-05", "2028-02-01", "2028-02-01", "2028-02-29")]
+        public void TheMonthAskedForRunsFromItsFirstDayOrTodayToTheEndOfItsLastDay(string today, string shown, string start, string end)
+        {
+            var helper = new DateHelper();
+            Assert.Equal(DateTime.Parse(start), helper.GenerateStartTimeForDate(DateTime.Parse(today), DateTime.Parse(shown)));
+            Assert.Equal(DateTime.Parse(end).AddDays(1).AddTicks(-1), helper.GenerateEndTimeForDate(DateTime.Parse(today), DateTime.Parse(shown)));
+        }
+
+        [Fact]
+        public void ThePreviousMonthIsOfferedOnlyFromTheMonthAfterTodays()
+        {
+            var vm = WhatsOn().ViewModel<PublicEventsPageViewModel>();
+            Assert.False(vm.CanShowPrevMonthEvents);
+            foreach (var (today, shown, offered) in new[]
+            {
+                ("2026-03-14", "2026-03-01", false), ("2026-03-14", "2026-03-31", false), ("2026-03-14", "2026-02-01", false),
+                ("2026-03-14", "2026-04-01", true), ("2026-12-14", "2027-01-01", true)
+            })
+            {
+                Assert.Equal(offered, vm.CanShowPreviousMonthEvents(DateTime.Parse(today), DateTime.Parse(shown)));
+            }
+        }
+
+        [Fact]
+        public void GroupEventByDateMakesOneSortedGroupPerDayInTheMonthAndFeaturesTheEarliestFeaturedOccurrence()
+        {
+            var phone = WhatsOn();
+            phone.Tap("Next month");
+            var first = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1);
+            EventSummary Summary(int id, bool featured, params (int Id, int Day, int Hour)[] occurrences) => new EventSummary
+            {
+                Id = id, Featured = featured,
+                Occurrences = occurrences.Select(o => new EventOccurrence { Id = o.Id, StartDate = first.AddDays(o.Day - 1).AddHours(o.Hour).ToString("s") }).ToList()
+            };
+
+            var vm = phone.ViewModel<PublicEventsPageViewModel>();
+            var days = vm.GroupEventByDate(new Categories { WhatsOn = new() }, new()
+            {
+                Summary(1, false, (11, 10, 15), (12, 3, 9)),
+                Summary(2, true, (21, 10, 8)),
+                Summary(3, true, (31, 20, 7), (32, 40, 6)) // day 40 lies in the month after: left out
+            });
+
+            Assert.Equal(new[] { 3, 10, 20 }, days.Select(d => d.Date.Day));
+            Assert.Equal(new[] { 21, 11 }, days[1].Select(e => e.EventOccurrence.Id));
+            Assert.Equal(21, vm.FeaturedEventModel.EventOccurrence.Id);
         }
     }
 }

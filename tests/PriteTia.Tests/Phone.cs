@@ -38,6 +38,9 @@ namespace PriteTia.Tests
             var phone = new Phone(sameDevice?.DataFolder ?? Path.Combine(Path.GetTempPath(), "pritetia-tests", Guid.NewGuid().ToString("N")));
             DeviceState.DataFolder = phone.DataFolder;
             device?.Invoke();
+            // Under a test runner ReactiveUI's main-thread scheduler runs inline (a Throttle sleeps the thread); on the phone it is the main loop.
+            MainLoop.Post(() => ReactiveUI.RxApp.MainThreadScheduler = new System.Reactive.Concurrency.SynchronizationContextScheduler(System.Threading.SynchronizationContext.Current));
+            MainLoop.Pump();
             AndroidOS.Start(typeof(PriteTia.Droid.MainApplication).Assembly, deepLink);
             phone.Until(() => phone.Screen.CurrentPage != null, "a page on the screen");
             phone.Settle();

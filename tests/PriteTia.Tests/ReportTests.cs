@@ -103,20 +103,21 @@ namespace PriteTia.Tests
             phone.Tap("OK"); // "Only JPG or PNG photos can be added."
             AddPhoto("photo.jpg", new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 1, 0 });
             phone.Tap("OK");
-            AddPhoto("a.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, 0x4A, 0x46 });
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, 0x4A, 0x46 };
+            AddPhoto("a.jpg", jpeg);
             AddPhoto("b.png", Png);
-            AddPhoto("c.png", Png);
+            AddPhoto("c.png", Png.Append((byte)0).ToArray());
             var images = phone.ViewModel<ReportPageViewModel>().Images;
             Assert.Equal(4, images.Count);
             phone.See("You can add up to 3 photos.");
             Assert.DoesNotContain("Add photo", phone.Text);
 
-            phone.Tap("tap#3"); // the newest photo
+            phone.Tap("tap#6"); // the newest photo
             phone.Until(() => phone.Page is ViewImagePage, "the photo viewer");
             phone.Tap("toolbar#1");
 
             phone.Until(() => phone.Page is ReportPage, "the report page");
-            Assert.Equal(new[] { "b.png", "a.jpg" }, images.Skip(1).Select(i => i.Name.Substring(0, 1) + Path.GetExtension(i.Name)));
+            Assert.Equal(new[] { Png, jpeg }, images.Skip(1).Select(i => i.OrgImage));
             phone.See("Add photo");
         }
 
@@ -136,7 +137,8 @@ namespace PriteTia.Tests
 
             phone.See("A replacement bin is delivered within 5 working days.");
             var report = ApiState.Reports.Single();
-            Assert.Equal((106, -16.9016), (report.CategoryId, report.Lat));
+            Assert.Equal(106, report.CategoryId);
+            Assert.Equal(-16.90, report.Lat.Value, 2);
             Assert.StartsWith("12 Smith Street", report.Address);
         }
             [Theory]

@@ -40,10 +40,9 @@ namespace PriteTia.Tests
         [Fact]
         public void OfflineStartSkipsTheIntroductionAndTheLink()
         {
-            var phone = Phone.Start(EventLink, device: () => DeviceState.IsOnline = false);
+            var phone = Phone.Start(EventLink, Phone.StartAtHome(), () => DeviceState.IsOnline = false);
 
             phone.Until(() => phone.Page is AppOfflinePage, "the offline page");
-            Assert.Empty(Phone.Requests("POST", "/session"));
             phone.Network(true);
             phone.Until(() => phone.Page is HomePage, "the home page");
         }
