@@ -74,7 +74,7 @@ namespace PriteTia.Tests
         }
 
         [Fact]
-        public void RefusedSessionShowsTheErrorPageUntilRetryWorks()
+        public void FailedSessionShowsTheErrorPageUntilRetryWorks()
         {
             var phone = Phone.Start(device: () => ApiServer.StopAsync().Wait());
             phone.Tap("Skip");

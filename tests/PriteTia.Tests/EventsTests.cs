@@ -119,10 +119,10 @@ namespace PriteTia.Tests
             phone.Tap("Twilight Concert");
             phone.Until(() => phone.Page is EventDetailsPage, "the event page");
             phone.See("Bring a picnic rug");
-            phone.Tap("Reminder");
+            phone.Tap("tap#1"); // the reminder switch
             phone.Until(() => Phone.Requests("POST", "/event-subscription/4011").Any(r => r.Status == 204), "the reminder set");
             phone.See("[switch#1] on");
-            phone.Tap("Reminder");
+            phone.Tap("tap#1"); // the reminder switch
             phone.Until(() => Phone.Requests("DELETE", "/event-subscription/4011").Any(r => r.Status == 204), "the reminder removed");
             phone.See("[switch#1] off");
 
@@ -131,7 +131,7 @@ namespace PriteTia.Tests
             phone.Tap("toolbar#1");
             Assert.Equal(new[]
             {
-                "browser: https://www.google.com.au/maps/search/?api=1&query=38-40 Sheridan Street, Cairns City",
+                "browser: https://www.google.com.au/maps/search/?api=1&query=38-40%20Sheridan%20Street,%20Cairns%20City",
                 "browser: https://example.org/events/3002",
                 "share: Twilight Concert – Munro Martin Parklands https://example.org/events/3002"
             }, DeviceState.Opened);
@@ -152,7 +152,7 @@ namespace PriteTia.Tests
             ApiServer.StopAsync().GetAwaiter().GetResult();
             try
             {
-                phone.Tap("Reminder");
+                phone.Tap("tap#1"); // the reminder switch
                 phone.See("[switch#1] off");
             }
             finally
@@ -165,6 +165,11 @@ namespace PriteTia.Tests
         public void AMissingEventIsToldThenHome()
         {
             var phone = Phone.Start("pritetia://EventDetails/?eventSummaryId=3001&eventOccurrenceId=4999", Phone.StartAtHome());
+            phone.Settle();
+            var pg = phone.Page;
+            var pe = typeof(Xamarin.Forms.VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pg);
+            var pend = typeof(Xamarin.Forms.Page).GetField("_pendingActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(pg) as System.Collections.ICollection;
+            Console.WriteLine($"DBG enabled={pe} pending={pend?.Count} app={Xamarin.Forms.Application.Current?.GetHashCode()}");
             phone.See(Copy.TheEventDoesNotExistMessage);
             phone.Tap("OK");
             phone.Until(() => phone.Page is HomePage, "the home page");

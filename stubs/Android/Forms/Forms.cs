@@ -45,6 +45,9 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
+            // A page's DisplayAlert shows on the device's screen until one of its buttons is tapped.
+            MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Forms), Page.AlertSignalName, async (page, alert) =>
+                alert.SetResult(await DeviceState.Show(new DeviceDialog("alert", alert.Title, alert.Message, new[] { alert.Accept, alert.Cancel })).Answer == alert.Accept));
             IsInitialized = true;
         }
     }

@@ -30,6 +30,8 @@ namespace Xamarin.Forms.Platform.Android
             Application.Current = application;
             MainLoop.Idle -= OnIdle;
             MainLoop.Idle += OnIdle;
+            // A page the platform shows is enabled on it: alerts it asked for (DisplayAlert) then reach the screen.
+            application.PageAppearing += (sender, page) => typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.SetValue(page, true);
             if (State >= LifecycleState.Started && !_started)
             {
                 _started = true;
