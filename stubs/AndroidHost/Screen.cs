@@ -55,7 +55,7 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>Runs one user command (tap, type, back, offline, online) on the main thread; returns what the device says back, or null.</summary>
+        /// <summary>Runs one user command (tap, type, enter, back, offline, online, theme) on the main thread; returns what the device says back, or null.</summary>
         public string Execute(string line)
         {
             var match = Regex.Match(line.Trim(), @"^(\S+)\s*(.*)$");

@@ -165,11 +165,6 @@ namespace PriteTia.Tests
         public void AMissingEventIsToldThenHome()
         {
             var phone = Phone.Start("pritetia://EventDetails/?eventSummaryId=3001&eventOccurrenceId=4999", Phone.StartAtHome());
-            phone.Settle();
-            var pg = phone.Page;
-            var pe = typeof(Xamarin.Forms.VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pg);
-            var pend = typeof(Xamarin.Forms.Page).GetField("_pendingActions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(pg) as System.Collections.ICollection;
-            Console.WriteLine($"DBG enabled={pe} pending={pend?.Count} app={Xamarin.Forms.Application.Current?.GetHashCode()}");
             phone.See(Copy.TheEventDoesNotExistMessage);
             phone.Tap("OK");
             phone.Until(() => phone.Page is HomePage, "the home page");

@@ -61,14 +61,9 @@ namespace PriteTia.Tests
             Assert.Single(Phone.Requests("GET", "/feature/"));
             phone.Tap("FeatureTitle");
             phone.See("Mon – Sat 9am – 5pm");
-            System.IO.File.AppendAllText("/tmp/t4w/prog.txt", "before directions\n");
             phone.Tap("Directions");
-            System.IO.File.AppendAllText("/tmp/t4w/prog.txt", "after directions " + string.Join("|", DeviceState.Opened) + "\n");
 
-            phone.Until(() => { System.IO.File.AppendAllText("/tmp/t4w/prog.txt", "cond\n"); return true; }, "x");
-            System.IO.File.AppendAllText("/tmp/t4w/prog.txt", "until done\n");
             phone.Until(() => DeviceState.Opened.Any(o => o.StartsWith("browser: https://www.google.com.au/maps/dir/-16.92") && o.Contains("/40%20Abbott%20Street")), "directions from the device's position");
-            System.IO.File.AppendAllText("/tmp/t4w/prog.txt", "end\n");
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Xamarin.Forms.Platform.Android
             MainLoop.Idle -= OnIdle;
             MainLoop.Idle += OnIdle;
             // A page the platform shows is enabled on it: alerts it asked for (DisplayAlert) then reach the screen.
-            application.PageAppearing += (sender, page) => typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.SetValue(page, true);
+            application.PageAppearing += (sender, page) => page.IsPlatformEnabled = true;
             if (State >= LifecycleState.Started && !_started)
             {
                 _started = true;
@@ -113,6 +113,16 @@ namespace Xamarin.Forms.Platform.Android
             {
                 Renderers.Add(element, null);
                 Renderers.AddOrUpdate(element, Platform.CreateRendererWithContext(visual, this));
+            }
+            else if (element is ScrollView scroll && !Renderers.TryGetValue(element, out _))
+            {
+                // The platform's scroll view scrolls at once, so ScrollToAsync completes.
+                Renderers.Add(element, null);
+                ((IScrollViewController)scroll).ScrollToRequested += (s, e) =>
+                {
+                    scroll.SetScrolledPosition(e.ScrollX, e.ScrollY);
+                    ((IScrollViewController)scroll).SendScrollFinished();
+                };
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
