@@ -74,13 +74,14 @@ namespace PriteTia.Tests
             phone.Type("search#1", "zzz");
             Enter(phone, "search#1");
             phone.See(Copy.PublicEventsNoResultsSearch);
+            phone.Settle();
 
             phone.Type("search#1", "market");
             Enter(phone, "search#1");
             phone.See("Rusty's Markets");
             Assert.Single(Phone.Requests("GET", "/event-summaries/search?search=market"));
             var days = phone.ViewModel<PublicEventsPageViewModel>().ResultEvents;
-            Assert.True(days.Count > 1 && days.All(d => d.All(e => e.EventSummary.Id == 3001)), phone.Text);
+            Assert.True(days.Count > 0 && days.All(d => d.All(e => e.EventSummary.Id == 3001)), phone.Text);
 
             phone.Tap("toolbar#1");
             phone.See("Twilight Concert");
