@@ -55,6 +55,20 @@ namespace PriteTia.Tests
         }
 
         [Fact]
+        public void BinNightIsOfferedOnceAnAddressThatHasItIsFirstSetUp()
+        {
+            var phone = MyPlaceTests.AtMyPlace();
+
+            phone.Tap(Copy.NotificationSettings);
+            phone.Until(() => phone.Page is NotificationsSettingsPage, "the alerts page");
+            phone.See(Copy.BinNightReminders);
+            phone.Tap("switch#1");
+
+            phone.Until(() => ServerTopics.Contains("binNight"), "the bin-night topic on the server");
+            Assert.Contains(Phone.Requests("POST", "/notification-subscription/binNight"), r => r.Status == 204);
+        }
+
+        [Fact]
         public void AlertHistoryIsNewestFirstAndOpensInAppOrOutside()
         {
             var phone = Phone.StartAtHome();

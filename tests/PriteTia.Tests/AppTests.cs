@@ -62,15 +62,19 @@ namespace PriteTia.Tests
         public void SystemThemeIsFollowedOnlyWhenAutomatic()
         {
             var phone = AtSettings();
+            AndroidOS.SetSystemTheme("Dark");
+            phone.Settle();
+            Assert.False(Dark);
+
+            phone.Tap("swAuto");
+            phone.Until(() => Dark, "the system's dark theme");
+            AndroidOS.SetSystemTheme("Light");
+            phone.Until(() => !Dark, "the system's light theme");
 
             phone.Tap("swAuto");
             AndroidOS.SetSystemTheme("Dark");
-            phone.Until(() => Dark, "the system's dark theme");
-
-            phone.Tap("swAuto");
-            AndroidOS.SetSystemTheme("Light");
             phone.Settle();
-            Assert.True(Dark);
+            Assert.False(Dark);
         }
 
         [Fact]

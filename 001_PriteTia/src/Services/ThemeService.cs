@@ -71,6 +71,8 @@ namespace PriteTia.Services
             set
             {
                 _helperSettings.AutoTheme = value;
+                // The activity follows the system (or the preference again) before anyone reads RequestedTheme.
+                MessagingCenter.Send<object, Theme>(this, "ModeChanged", AppThemePreference);
             }
         }
         

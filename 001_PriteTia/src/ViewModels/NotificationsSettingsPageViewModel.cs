@@ -213,6 +213,7 @@ namespace PriteTia.ViewModels
 						// requested; a null list turns every topic off.
 						var resultTopics = response.NotificationTopics ?? new string[0];
 						UpdateNotificationTopics(resultTopics);
+						_helperSettings.BinNotificationAvailable = response.BinNotificationAvailable;
 
 						_helperSettings.HomeAddressSet = true;
 					}
