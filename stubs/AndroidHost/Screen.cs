@@ -55,7 +55,7 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>Runs one user command (tap, type, enter, back, offline, online, theme) on the main thread; returns what the device says back, or null.</summary>
+        /// <summary>Runs one user command (tap, type, enter, back, offline, online, theme, photo) on the main thread; returns what the device says back, or null.</summary>
         public string Execute(string line)
         {
             var match = Regex.Match(line.Trim(), @"^(\S+)\s*(.*)$");
@@ -86,10 +86,19 @@ namespace AndroidHost
                     // The system's light/dark setting: theme light | theme dark.
                     AndroidOS.SetSystemTheme(argument.Equals("dark", StringComparison.OrdinalIgnoreCase) ? "Dark" : "Light");
                     return null;
+                case "photo":
+                    // The picture the camera takes and the gallery hands back from now on.
+                    var photo = System.IO.Path.GetFullPath(argument.Length == 0 ? "." : argument);
+                    if (!System.IO.File.Exists(photo))
+                    {
+                        return $"no file \"{argument}\"";
+                    }
+                    DeviceState.PhotoPath = photo;
+                    return null;
                 case "":
                     return null;
                 default:
-                    return $"unknown command: {line} (tap <text or name>, type <name> <text>, enter <name>, back, offline, online, theme light|dark, quit)";
+                    return $"unknown command: {line} (tap <text or name>, type <name> <text>, enter <name>, back, offline, online, theme light|dark, photo <file>, quit)";
             }
         }
 

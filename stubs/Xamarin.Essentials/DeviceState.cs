@@ -69,8 +69,8 @@ namespace StandIns
         }
 
         /// <summary>The device's current position (the council's town centre unless set).</summary>
-        public static double Latitude { get; set; } = -31.9523;
-        public static double Longitude { get; set; } = 115.8613;
+        public static double Latitude { get; set; } = -16.9186;
+        public static double Longitude { get; set; } = 145.7781;
         /// <summary>Whether location services are switched on.</summary>
         public static bool LocationEnabled { get; set; } = true;
 
@@ -185,7 +185,7 @@ namespace StandIns
             PhotoPath = null;
             NotificationsAllowed = true;
             LocationEnabled = true;
-            (Latitude, Longitude) = (-31.9523, 115.8613);
+            (Latitude, Longitude) = (-16.9186, 145.7781);
             SystemTheme = "Light";
             _pushToken = "device-push-token-1";
             Xamarin.Essentials.Connectivity.Reset();

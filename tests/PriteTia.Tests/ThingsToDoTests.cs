@@ -47,7 +47,7 @@ namespace PriteTia.Tests
         [Fact]
         public void MapShowsTheAreasThingsToDoAndAPinOpensItsDetailsAndDirections()
         {
-            var phone = AtTheMap(() => (DeviceState.Latitude, DeviceState.Longitude) = (-16.9236, 145.7769));
+            var phone = AtTheMap();
 
             // The first request asks for the default area (around -16.9186, 145.7781) and the things-to-do categories only.
             var request = Phone.Requests("GET", "/feature-summaries").First().Path;
@@ -63,7 +63,7 @@ namespace PriteTia.Tests
             phone.See("Mon – Sat 9am – 5pm");
             phone.Tap("Directions");
 
-            phone.Until(() => DeviceState.Opened.Any(o => o.StartsWith("browser: https://www.google.com.au/maps/dir/-16.92") && o.Contains("/40%20Abbott%20Street")), "directions from the device's position");
+            phone.Until(() => DeviceState.Opened.Any(o => o.StartsWith("browser: https://www.google.com.au/maps/dir/-16.91") && o.Contains("/40%20Abbott%20Street")), "directions from the device's position");
         }
 
         [Fact]
@@ -83,12 +83,12 @@ namespace PriteTia.Tests
         [Fact]
         public void MyLocationPinsTheDevicesAddress()
         {
-            var phone = AtTheMap(() => (DeviceState.Latitude, DeviceState.Longitude) = (-16.9236, 145.7769));
+            var phone = AtTheMap();
 
             phone.Tap("button#1");
 
-            phone.See("15 Lake Street");
-            Assert.Single(Phone.Requests("GET", "/maps/api/geocode/json?latlng=-16.9236"));
+            phone.See("» The Esplanade, Cairns City 4870");
+            Assert.Single(Phone.Requests("GET", "/maps/api/geocode/json?latlng=-16.9186"));
         }
 
         [Fact]

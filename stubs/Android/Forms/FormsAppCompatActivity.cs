@@ -72,7 +72,7 @@ namespace Xamarin.Forms.Platform.Android
             base.OnDestroy();
         }
 
-        /// <summary>The top modal page, else the main page, handles the key (pops); if nothing does, the activity finishes.</summary>
+        /// <summary>The top modal page, else an open flyout (closes), else the main page handles the key (pops); if nothing does, the activity finishes.</summary>
         public override void OnBackPressed()
         {
             var page = _application?.MainPage;
@@ -83,6 +83,12 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     page.Navigation.PopModalAsync();
                 }
+                return;
+            }
+            // An open flyout (the drawer) takes the key first and closes.
+            if (page is FlyoutPage flyout && flyout.IsPresented)
+            {
+                flyout.IsPresented = false;
                 return;
             }
             if (page == null || !page.SendBackButtonPressed())
