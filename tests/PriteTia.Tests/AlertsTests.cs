@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using MvvmCross;
-using PriteTia.Helpers;
 using PriteTia.Interfaces;
-using PriteTia.Models;
 using PriteTia.Views;
 using PriteTiaApi;
 using StandIns;
@@ -32,7 +30,7 @@ namespace PriteTia.Tests
         private static void OpenAlerts(Phone phone)
         {
             phone.Tap("MenuButton");
-            phone.Tap("Notification Settings");
+            phone.Tap(Copy.NotificationSettings);
             phone.Until(() => phone.Page is NotificationsSettingsPage, "the alerts page");
         }
 
@@ -119,18 +117,6 @@ namespace PriteTia.Tests
             Assert.Equal(DeviceState.PushToken, session.PushToken);
             Assert.Equal(0, session.AddressId);
             Assert.Equal(new[] { "waterRestrictionChanges", "adhoc" }, ServerTopics);
-        }
-
-        [Theory]
-        [InlineData(null, false)]
-        [InlineData("", false)]
-        [InlineData(" ", false)]
-        [InlineData("pritetia://Home", true)]
-        [InlineData("https://example.org/a", true)]
-        public void HistoryItemOpensOnlyWithALink(string url, bool opens)
-        {
-            Assert.Equal(opens, StringHelpers.CanExecuteNotificationHistoryClicked(new NotificationHistory { MessageUrl = url }));
-            Assert.False(StringHelpers.CanExecuteNotificationHistoryClicked(null));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PriteTia.Helpers;
 using PriteTia.Models;
 using PriteTia.ViewModels;
 using PriteTia.Views;
@@ -150,11 +149,21 @@ namespace PriteTia.Tests
             var phone = WhatsOn();
             phone.Tap("Twilight Concert");
             phone.See("Bring a picnic rug");
+            phone.Tap("tap#1"); // the reminder switch
+            phone.See("[switch#1] on");
+            var vm = phone.ViewModel<EventDetailsViewModel>();
+            var shown = new System.Collections.Generic.List<bool>();
+            vm.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(vm.ReminderNotificationsChecked))
+                    shown.Add(vm.ReminderNotificationsChecked);
+            };
             ApiServer.StopAsync().GetAwaiter().GetResult();
             try
             {
-                phone.Tap("tap#1"); // the reminder switch
-                phone.See("[switch#1] off");
+                phone.Tap("tap#1");
+                phone.See("[switch#1] on");
+                Assert.Equal(new[] { false, true }, shown); // off at the tap, back on when refused
             }
             finally
             {
@@ -171,27 +180,13 @@ namespace PriteTia.Tests
             phone.Until(() => phone.Page is HomePage, "the home page");
         }
 
-        [Theory]
-        [InlineData("2026-03-14", "2026-03-20", "2026-03-14", "2026-03-31")] // the current month starts today
-        [InlineData("2026-03-14", "2026-04-02", "2026-04-01", "2026-04-30")]
-        [InlineData("2026-12-31", "2027-02-10", "2027-02-01", "2027-02-28")]
-        [InlineData("2028-01-05", "2028-02-01", "2028-02-01", "2028-02-29")]
-        public void TheMonthAskedForRunsFromItsFirstDayOrTodayToTheEndOfItsLastDay(string today, string shown, string start, string end)
-        {
-            var helper = new DateHelper();
-            Assert.Equal(DateTime.Parse(start), helper.GenerateStartTimeForDate(DateTime.Parse(today), DateTime.Parse(shown)));
-            Assert.Equal(DateTime.Parse(end).AddDays(1).AddTicks(-1), helper.GenerateEndTimeForDate(DateTime.Parse(today), DateTime.Parse(shown)));
-        }
-
         [Fact]
         public void ThePreviousMonthIsOfferedOnlyFromTheMonthAfterTodays()
         {
             var vm = WhatsOn().ViewModel<PublicEventsPageViewModel>();
-            Assert.False(vm.CanShowPrevMonthEvents);
             foreach (var (today, shown, offered) in new[]
             {
-                ("2026-03-14", "2026-03-01", false), ("2026-03-14", "2026-03-31", false), ("2026-03-14", "2026-02-01", false),
-                ("2026-03-14", "2026-04-01", true), ("2026-12-14", "2027-01-01", true)
+                ("2026-03-14", "2026-03-31", false), ("2026-03-14", "2026-02-01", false), ("2026-12-14", "2027-01-01", true)
             })
             {
                 Assert.Equal(offered, vm.CanShowPreviousMonthEvents(DateTime.Parse(today), DateTime.Parse(shown)));

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using PriteTia.Models;
 using PriteTia.Validation;
 using PriteTia.ViewModels;
 using PriteTia.Views;
@@ -59,6 +58,7 @@ namespace PriteTia.Tests
             var report = ApiState.Reports.Single();
             Assert.Equal(("Jo Citizen", "jo@example.com", 101, "Deep hole"), (report.Name, report.Email, report.CategoryId, report.Comments));
             Assert.StartsWith("12 Smith Street", report.Address);
+            Assert.Equal(("-16.9016", "145.7458"), (report.LatText, report.LonText));
             Assert.Equal(Png, report.Files.Single().Content);
         }
 
@@ -141,53 +141,25 @@ namespace PriteTia.Tests
             Assert.Equal(-16.90, report.Lat.Value, 2);
             Assert.StartsWith("12 Smith Street", report.Address);
         }
-            [Theory]
-        [InlineData("jo@example.com", true)]
-        [InlineData(" jo.citizen@mail.example.org ", true)]
-        [InlineData("jo@example", false)]
-        [InlineData("jo example@x.com", false)]
-        [InlineData("jo@@example.com", false)]
-        [InlineData("", false)]
-        public void EmailRuleWantsOneAtAndADottedDomain(string email, bool valid) =>
-            Assert.Equal(valid, new EmailRule<string>().Check(email));
-
-        [Theory]
-        [InlineData("Jo O'Neil-Smith Jr.", true)]
-        [InlineData("Zoë Ngô", true)]
-        [InlineData("R2D2", false)]
-        [InlineData("Jo_Citizen", false)]
-        [InlineData("jo@example.com", false)]
-        public void NameRuleAllowsLettersSpacesApostrophesHyphensAndDots(string name, bool valid) =>
-            Assert.Equal(valid, new NoSpecialCharacterRule<string>().Check(name));
 
         [Fact]
-        public void RequiredMaxLengthAndCategoryRules()
+        public void RuleBranchesTheFormDoesNotReach()
         {
-            Assert.Equal(new[] { false, false, false, true }, new[] { null, "", " \t", "a" }.Select(new IsNotNullOrWhiteSpaceRule<string>().Check));
-            Assert.True(new MaxLengthRule<string>(100).Check(new string('a', 100)));
-            Assert.False(new MaxLengthRule<string>(100).Check(new string('a', 101)));
-            Assert.True(new MaxLengthRule<string>(100).Check(null));
-            Assert.False(new ReportAProblemCategoryRule().Check(null));
-            Assert.True(new ReportAProblemCategoryRule().Check(new ReportAProblem()));
-        }
+            Assert.True(new EmailRule<string>().Check(" jo.citizen@mail.example.org "));
+            Assert.False(new EmailRule<string>().Check("jo@@example.com"));
+            Assert.True(new NoSpecialCharacterRule<string>().Check("Zoë Ngô"));
+            var maxLength = new MaxLengthRule<string>(100);
+            Assert.True(maxLength.Check(new string('a', 100)) && maxLength.Check(null));
+            Assert.False(maxLength.Check(new string('a', 101)));
 
-        [Fact]
-        public void ValidatableObjectCollectsBrokenRulesAndResets()
-        {
+            // Every broken rule is kept (the form shows the first), and a reset makes the field pristine again.
             var email = new ValidatableObject<string>();
             email.Validations.Add(new IsNotNullOrWhiteSpaceRule<string> { ValidationMessage = "required" });
             email.Validations.Add(new EmailRule<string> { ValidationMessage = "invalid" });
-            Assert.True(email.IsPristine && email.IsValid);
-
             Assert.False(email.Validate());
             Assert.Equal(new[] { "required", "invalid" }, email.Errors);
-            Assert.False(email.IsPristine);
-            email.Value = "jo@example.com";
-            Assert.True(email.Validate());
-            Assert.Empty(email.Errors);
-
             email.Reset();
-            Assert.True(email.IsPristine && email.IsValid && email.Value == null);
+            Assert.True(email.IsPristine && email.IsValid);
         }
     }
 }

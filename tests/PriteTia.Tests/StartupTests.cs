@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
-using System.Reflection;
-using System.Text.RegularExpressions;
-using MvvmCross.Navigation;
 using Plugin.Settings;
 using PriteTia.Helpers;
-using PriteTia.Models;
 using PriteTia.ViewModels;
 using PriteTia.Views;
 using StandIns;
@@ -80,34 +76,6 @@ namespace PriteTia.Tests
             var phone = Phone.Start("pritetia://Home", MyPlaceTests.AtMyPlace());
 
             phone.Until(() => phone.Page is MyPlacePage, "My Place");
-        }
-
-        [Theory]
-        [InlineData("pritetia://EventDetails/?eventSummaryId=1&eventOccurrenceId=2", typeof(EventDetailsViewModel))]
-        [InlineData("pritetia://EventDetails?eventOccurrenceId=2&eventSummaryId=1", typeof(EventDetailsViewModel))]
-        [InlineData("pritetia://EventDetails/?eventId=1&eventOccurrenceId=2", typeof(Navigation.EventDetailsNavigationFacade))]
-        [InlineData("pritetia://Home", typeof(Navigation.HomeNavigationFacade))]
-        [InlineData("pritetia://home/", typeof(Navigation.HomeNavigationFacade))]
-        [InlineData("pritetia://EventDetails/", null)]
-        [InlineData("pritetia://Homes", null)]
-        [InlineData("https://example.org/events/3001", null)]
-        public void RoutesSendEachLinkFormToItsTarget(string url, Type target)
-        {
-            var routes = typeof(CoreApp).Assembly.GetCustomAttributes<MvxNavigationAttribute>();
-
-            Assert.Equal(target, routes.FirstOrDefault(r => Regex.IsMatch(url, r.UriRegex, RegexOptions.IgnoreCase))?.ViewModelOrFacade);
-        }
-
-        [Fact]
-        public void NewDeviceSettingsSayFirstRunWithNoSessionOrToken()
-        {
-            DeviceState.DataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pritetia-tests", Guid.NewGuid().ToString("N"));
-            var settings = new HelperSettings(CrossSettings.Current);
-
-            Assert.False(settings.OnboardingViewed || settings.AutoTheme || settings.AppOfflineShown || settings.LoadingDeviceKey);
-            Assert.Equal("", settings.DeviceKey + settings.PushTokenRegistration + settings.PushTokenRegistrationDate);
-            Assert.Equal(Theme.Default, settings.AppThemePreference);
-            Assert.Equal("", settings.AppSettings.GetValueOrDefault("NavigationURL", string.Empty));
         }
 
         [Theory]

@@ -33,8 +33,7 @@ namespace PriteTia.ViewModels
             statusBarService,
             networkService,
             navigationService,
-            mvxLog,
-            true)
+            mvxLog)
         {
             _helperSettings = helperSettings;
             _appStateService = appStateService;
