@@ -6,8 +6,8 @@ namespace PriteTia.Helpers
     {
         /// <summary>
         /// Cuts a coordinate to four decimal places (about 11 m), so nearby map boxes share a cache
-        /// key; for example -16.91869 gives -16.9186. Cut as a decimal, so that -16.9016 stays -16.9016
-        /// where the binary double would give -169015.99999...
+        /// key; for example -16.91869 gives -16.9186. It is cut as a decimal: the double product of
+        /// -16.9016 and 10000 is -169015.99999..., which would give -16.9015.
         /// </summary>
         public static double TruncateNumber(double value)
         {
