@@ -79,8 +79,20 @@ namespace StandIns
             Activities.OfType<AndroidX.AppCompat.App.AppCompatActivity>().ToList().ForEach(ConfigurationChanged);
         });
 
-        /// <summary>Queues a press of the device's back key (to the top activity's OnBackPressed).</summary>
-        public static void Back() => MainLoop.Post(() => TopActivity?.OnBackPressed());
+        /// <summary>
+        /// Queues a press of the device's back key: an open dialog with buttons takes it first and is cancelled (answered
+        /// with its last button, the cancel or only one); else the top activity's OnBackPressed.
+        /// </summary>
+        public static void Back() => MainLoop.Post(() =>
+        {
+            var dialog = DeviceState.Dialogs.LastOrDefault(d => d.Buttons.Count > 0);
+            if (dialog != null)
+            {
+                dialog.Respond(dialog.Buttons[dialog.Buttons.Count - 1]);
+                return;
+            }
+            TopActivity?.OnBackPressed();
+        });
 
         /// <summary>Destroys the app's activities and forgets the app (between tests; call on the main thread).</summary>
         public static void Reset()
