@@ -1,6 +1,7 @@
 // Stands in for the Android OS starting the app on a phone: the API stand-in, the app's start, and the device's
 // screen and touch on standard output and input.
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using PriteTiaApi;
@@ -10,7 +11,7 @@ namespace AndroidHost
 {
     public static class Program
     {
-        /// <summary>AndroidHost [pritetia://deep/link]: starts the app and reads tap/type/back/offline/online/quit lines.</summary>
+        /// <summary>AndroidHost [pritetia://deep/link]: starts the app and reads the user's command lines (see Screen.Execute) until quit.</summary>
         public static int Main(string[] args)
         {
             var startedServer = !ApiServer.IsRunning();
@@ -18,6 +19,21 @@ namespace AndroidHost
             {
                 ApiServer.StartAsync().GetAwaiter().GetResult();
             }
+            // The phone keeps its network setting (as flight mode) between runs: a mark in its data folder while offline.
+            var offlineMark = Path.Combine(DeviceState.DataFolder, "offline");
+            DeviceState.IsOnline = !File.Exists(offlineMark);
+            DeviceState.NetworkChanged += (sender, e) =>
+            {
+                Directory.CreateDirectory(DeviceState.DataFolder);
+                if (DeviceState.IsOnline)
+                {
+                    File.Delete(offlineMark);
+                }
+                else
+                {
+                    File.WriteAllText(offlineMark, "");
+                }
+            };
             var screen = new Screen();
             string shown = null;
             var openedShown = 0;

@@ -1,10 +1,11 @@
 // Stands in for the phone's screen and touch: it shows the page on top (its title, toolbar items and the text of its
-// visible elements), the open dialogs, and turns the user's commands (tap, type, back, offline/online) into the
+// visible elements), the open dialogs, and turns the user's commands (tap, type, back, the phone's settings) into the
 // events the Android platform would send to the Forms elements.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -55,7 +56,7 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>Runs one user command (tap, type, enter, back, offline, online, theme, photo) on the main thread; returns what the device says back, or null.</summary>
+        /// <summary>Runs one user command (tap, type, enter, back, offline, online, theme, photo, notify, pushtoken, notifications) on the main thread; returns what the device says back, or null.</summary>
         public string Execute(string line)
         {
             var match = Regex.Match(line.Trim(), @"^(\S+)\s*(.*)$");
@@ -95,10 +96,32 @@ namespace AndroidHost
                     }
                     DeviceState.PhotoPath = photo;
                     return null;
+                case "notify":
+                    // A push notification with this link and title arrives; tap <title> opens it.
+                    var push = Regex.Match(argument, @"^(\S+)\s+(.+)$");
+                    if (!push.Success)
+                    {
+                        return "notify <link> <title>";
+                    }
+                    DeviceState.ReceivePush(new Dictionary<string, object> { ["url"] = push.Groups[1].Value, ["title"] = push.Groups[2].Value });
+                    return null;
+                case "pushtoken":
+                    // The push service hands the phone a new token.
+                    if (argument.Length == 0)
+                    {
+                        return "pushtoken <token>";
+                    }
+                    DeviceState.PushToken = argument;
+                    return null;
+                case "notifications":
+                    // The phone's setting that allows this app's notifications: notifications on | notifications off.
+                    DeviceState.NotificationsAllowed = !argument.Equals("off", StringComparison.OrdinalIgnoreCase);
+                    return null;
                 case "":
                     return null;
                 default:
-                    return $"unknown command: {line} (tap <text or name>, type <name> <text>, enter <name>, back, offline, online, theme light|dark, photo <file>, quit)";
+                    return $"unknown command: {line} (tap <text or name>, type <name> <text>, enter <name>, back, offline, online, theme light|dark, photo <file>, "
+                        + "notify <link> <title>, pushtoken <token>, notifications on|off, quit)";
             }
         }
 
@@ -119,6 +142,10 @@ namespace AndroidHost
         /// <summary>The screen as text: the page's title, its toolbar items, one line per visible element, and the open dialogs.</summary>
         public string Describe()
         {
+            if (AndroidOS.OtherApp != null)
+            {
+                return $"== {AndroidOS.OtherApp} ==" + Environment.NewLine + "(another app; back returns to the app)";
+            }
             var text = new StringBuilder();
             var page = CurrentPage;
             text.AppendLine($"== {Clean(page?.Title) ?? page?.GetType().Name ?? "(nothing on screen)"} ==");
@@ -161,10 +188,17 @@ namespace AndroidHost
                 ?? candidates.FirstOrDefault(e => TextOf(e)?.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
-        /// <summary>Taps a dialog button, toolbar item, button, switch, or the element with that text or name (its nearest tap gesture, button or list row); null when something took the tap.</summary>
+        /// <summary>
+        /// Taps a dialog button, a notification (by its text), a map pin, a link in a web view, a toolbar item, or the element
+        /// with that text or name (the topmost view at its place that takes the touch); null when something took the tap.
+        /// </summary>
         public string Tap(string target)
         {
-            if (DeviceState.Tap(target))
+            if (AndroidOS.OtherApp != null)
+            {
+                return $"{AndroidOS.OtherApp} covers the screen; back returns to the app";
+            }
+            if (DeviceState.Tap(target) || DeviceState.OpenNotification(target))
             {
                 return null;
             }
@@ -187,7 +221,20 @@ namespace AndroidHost
                 maps[0].SendTap(new Maps.Position(double.Parse(at.Groups[1].Value, CultureInfo.InvariantCulture), double.Parse(at.Groups[2].Value, CultureInfo.InvariantCulture)));
                 return null;
             }
-            var element = Find(target);
+            // A link in a web view's content, by its text: the web view's Android client decides where it goes.
+            var links = Visible(CurrentPage).OfType<WebView>().Where(w => NativeView(w) != null)
+                .SelectMany(w => Links(w).Select(l => (View: NativeView(w), l.Text, l.Url))).ToList();
+            var link = links.FirstOrDefault(l => string.Equals(l.Text, target, StringComparison.OrdinalIgnoreCase));
+            var element = link.View == null ? Find(target) : null;
+            if (link.View == null && element == null)
+            {
+                link = links.FirstOrDefault(l => l.Text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);
+            }
+            if (link.View != null)
+            {
+                AndroidOS.TapLink(link.View, link.Url);
+                return null;
+            }
             if (element == null)
             {
                 return $"nothing called \"{target}\" on the screen";
@@ -197,10 +244,16 @@ namespace AndroidHost
                 ((IMenuItemController)item).Activate();
                 return null;
             }
-            for (var current = element; current != null && !(current is Page); current = current.Parent)
+            // The touch goes to the topmost view at the element's place that reacts to it: a view laid over it in a grid
+            // first, then the element; an input-transparent view lets it through to what lies under it.
+            foreach (var current in AtPlace(element).Where(e => !PassesTouches(e)))
             {
                 if (current is VisualElement visual && !visual.IsEnabled)
                 {
+                    if (!IsOnChain(current, element))
+                    {
+                        continue;
+                    }
                     return $"\"{target}\" is disabled";
                 }
                 switch (current)
@@ -245,9 +298,65 @@ namespace AndroidHost
             return $"\"{target}\" does not react to a tap";
         }
 
+        /// <summary>
+        /// The views at the element's place, topmost first: at each grid around it, the visible children laid over it
+        /// (later in the grid, sharing a cell that they fill), then it, then (when it lets touches through) those under
+        /// it in that cell; then the parent, up to the page.
+        /// </summary>
+        private static List<Element> AtPlace(Element element)
+        {
+            var stack = new List<Element> { element };
+            for (var child = element; !(child is Page) && child.Parent != null; child = child.Parent)
+            {
+                if (child.Parent is Grid grid && child is View view)
+                {
+                    var index = grid.Children.IndexOf(view);
+                    var overlapping = grid.Children.Where(s => s != view && s.IsVisible && Overlap(s, view)).Reverse().ToList();
+                    stack.InsertRange(0, overlapping.Where(s => grid.Children.IndexOf(s) > index
+                        && s.HorizontalOptions.Alignment == LayoutAlignment.Fill && s.VerticalOptions.Alignment == LayoutAlignment.Fill));
+                    stack.AddRange(overlapping.Where(s => grid.Children.IndexOf(s) < index && PassesTouches(view)));
+                }
+                stack.Add(child.Parent);
+            }
+            return stack;
+        }
+
+        private static bool Overlap(View a, View b) =>
+            Grid.GetRow(a) < Grid.GetRow(b) + Grid.GetRowSpan(b) && Grid.GetRow(b) < Grid.GetRow(a) + Grid.GetRowSpan(a)
+            && Grid.GetColumn(a) < Grid.GetColumn(b) + Grid.GetColumnSpan(b) && Grid.GetColumn(b) < Grid.GetColumn(a) + Grid.GetColumnSpan(a);
+
+        // Input-transparent views, and the children of an input-transparent layout that cascades it, take no touches.
+        private static bool PassesTouches(Element element)
+        {
+            for (var current = element; current != null; current = current.Parent)
+            {
+                if (current is VisualElement visual && visual.InputTransparent && (current == element || !(current is Layout layout) || layout.CascadeInputTransparent))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static bool IsOnChain(Element ancestor, Element element)
+        {
+            for (var current = element; current != null; current = current.Parent)
+            {
+                if (current == ancestor)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         /// <summary>Types text into the entry, editor or search bar with that x:Name (or placeholder): its Text becomes text.</summary>
         public string Type(string name, string text)
         {
+            if (AndroidOS.OtherApp != null)
+            {
+                return $"{AndroidOS.OtherApp} covers the screen; back returns to the app";
+            }
             var input = Find(name) as InputView;
             if (input == null)
             {
@@ -439,15 +548,30 @@ namespace AndroidHost
                         + string.Concat(pins.Take(30).Select(p => Environment.NewLine + "  » " + Clean(p.Label))) + (pins.Count > 30 ? Environment.NewLine + "  …" : "");
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "[busy]" : null;
+                case WebView web when NativeView(web)?.Url != null:
+                    return "[web] " + NativeView(web).Url;
                 case WebView web when web.Source is HtmlWebViewSource html:
                     var plain = Clean(Regex.Replace(Regex.Replace(html.Html ?? "", "(?s)<(style|script)[^>]*>.*?</\\1>|<[^>]*>", " "), @"\s+", " "));
-                    return "[web] " + (plain?.Length > 300 ? plain.Substring(0, 300) + "…" : plain);
+                    return "[web] " + (plain?.Length > 300 ? plain.Substring(0, 300) + "…" : plain)
+                        + string.Concat(Links(web).Select(l => Environment.NewLine + "  » " + l.Text));
                 case WebView web when web.Source is UrlWebViewSource url:
                     return "[web] " + url.Url;
                 default:
                     return null;
             }
         }
+
+        // The Android web view the platform made for the element; null until it is drawn.
+        private static global::Android.Webkit.WebView NativeView(WebView web) =>
+            (Xamarin.Forms.Platform.Android.Platform.GetRenderer(web) as Xamarin.Forms.Platform.Android.WebViewRenderer)?.Control;
+
+        // The links of the web view's HTML content, while it shows it: their text and address.
+        private static IEnumerable<(string Text, string Url)> Links(WebView web) =>
+            NativeView(web)?.Url == null && web.Source is HtmlWebViewSource html
+                ? Regex.Matches(html.Html ?? "", @"(?is)<a\s[^>]*?href\s*=\s*(['""])(.*?)\1[^>]*>(.*?)</a>")
+                    .Select(m => (Text: Clean(WebUtility.HtmlDecode(Regex.Replace(m.Groups[3].Value, "<[^>]*>", " "))), Url: WebUtility.HtmlDecode(m.Groups[2].Value)))
+                    .Where(l => l.Text != null)
+                : Enumerable.Empty<(string, string)>();
 
         private static IEnumerable<Element> Descendants(Element element) =>
             ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Descendants(c)));

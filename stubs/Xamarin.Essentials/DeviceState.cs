@@ -46,6 +46,7 @@ namespace StandIns
     {
         private static readonly object Gate = new object();
         private static readonly List<DeviceDialog> OpenDialogs = new List<DeviceDialog>();
+        private static readonly List<(string Text, Action Open)> Shade = new List<(string Text, Action Open)>();
         private static bool _online = true;
 
         /// <summary>Raised when the network goes on or off.</summary>
@@ -105,6 +106,29 @@ namespace StandIns
 
         /// <summary>A push notification with these data arrives at the device.</summary>
         public static void ReceivePush(IDictionary<string, object> data) => PushReceived?.Invoke(null, data);
+
+        /// <summary>Shows a notification in the shade ("notification: text" is opened); open is what a tap on it starts.</summary>
+        public static void Notify(string text, Action open)
+        {
+            lock (Gate)
+            {
+                Shade.Add((text, open));
+            }
+            RecordOpened("notification: " + text);
+        }
+
+        /// <summary>Taps the newest notification in the shade with this text: it leaves the shade and starts what it holds; false when none has it.</summary>
+        public static bool OpenNotification(string text)
+        {
+            (string Text, Action Open) notification;
+            lock (Gate)
+            {
+                notification = Shade.LastOrDefault(n => string.Equals(n.Text, text, StringComparison.OrdinalIgnoreCase));
+                Shade.Remove(notification);
+            }
+            notification.Open?.Invoke();
+            return notification.Open != null;
+        }
 
         /// <summary>The system's light/dark setting: "Light" or "Dark".</summary>
         public static string SystemTheme { get; set; } = "Light";
@@ -179,6 +203,7 @@ namespace StandIns
             {
                 OpenDialogs.Clear();
                 Opened.Clear();
+                Shade.Clear();
             }
             Permissions.Clear();
             _online = true;

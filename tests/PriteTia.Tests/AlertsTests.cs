@@ -67,6 +67,24 @@ namespace PriteTia.Tests
         }
 
         [Fact]
+        public void NotificationsSwitchedOffOnThePhoneAreAllowedInItsSettingsAndTheRowsComeBackOnReturn()
+        {
+            var phone = Phone.StartAtHome();
+            DeviceState.NotificationsAllowed = false;
+
+            OpenAlerts(phone);
+            phone.Tap("tap#1"); // the grey overlay over the rows
+            phone.Tap("Change Settings");
+            Assert.Contains("settings: APP_NOTIFICATION_SETTINGS", DeviceState.Opened);
+            DeviceState.NotificationsAllowed = true;
+            phone.Back();
+
+            phone.Until(() => !phone.Text.Contains("(tap#1)"), "the rows without the overlay");
+            phone.Tap("switch#1");
+            phone.Until(() => ServerTopics.Contains("adhoc"), "the alert on the server");
+        }
+
+        [Fact]
         public void AlertHistoryIsNewestFirstAndOpensInAppOrOutside()
         {
             var phone = Phone.StartAtHome();

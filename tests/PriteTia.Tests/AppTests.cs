@@ -105,7 +105,7 @@ namespace PriteTia.Tests
             var push = new Dictionary<string, object> { ["title"] = "Markets", ["body"] = "Today", ["url"] = "pritetia://EventDetails/?eventSummaryId=3001&eventOccurrenceId=4001" };
             DeviceState.ReceivePush(push);
             Assert.Contains("notification: Markets Today", DeviceState.Opened);
-            AndroidOS.TapNotification(typeof(PriteTia.Droid.MainApplication).Assembly, push);
+            phone.Tap("Markets Today");
             phone.Until(() => phone.Page is EventDetailsPage, "the event");
             phone.See("Rusty's Markets");
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PriteTia.CustomControls;
 using PriteTia.ViewModels;
 using PriteTia.Views;
 using PriteTiaApi;
@@ -150,9 +149,7 @@ namespace PriteTia.Tests
             phone.Tap(Copy.BinGreen);
             phone.Until(() => phone.Page is BinDetailPage && phone.Page.Title == Copy.BinGreen, "the general waste bin page");
             phone.See(Copy.BinItem2);
-            var web = (ExtendableWebView)((ContentPage)phone.Page).Content;
-            Assert.False(web.CheckNavigation(Copy.RedBinUrl)); // the user taps the full-list link
-            phone.Settle();
+            phone.Tap(Copy.WhatGoesInBin);
             Assert.Contains("browser: " + Copy.RedBinUrl, DeviceState.Opened);
             phone.Back();
 

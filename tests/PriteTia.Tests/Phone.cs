@@ -99,8 +99,7 @@ namespace PriteTia.Tests
         /// <summary>Taps what the user sees (text or x:Name), once the screen has it, and lets the app react.</summary>
         public void Tap(string target)
         {
-            string answer = "";
-            Until(() => (answer = Screen.Tap(target)) == null, $"something to tap: {target} ({answer})");
+            Until(() => Screen.Send("tap " + target) == null, $"something to tap: {target}");
             Settle();
         }
 

@@ -3,7 +3,6 @@
 // and creates the app's exported renderers for the elements on screen after each turn of the main loop.
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Android.Content.Res;
 using StandIns;
 using Xamarin.Forms.Internals;
@@ -12,7 +11,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::AndroidX.AppCompat.App.AppCompatActivity
     {
-        private static readonly ConditionalWeakTable<Element, IVisualElementRenderer> Renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
         private Application _application;
         private bool _started;
         private bool _paused;
@@ -114,16 +112,16 @@ namespace Xamarin.Forms.Platform.Android
 
         private void Render(Element element)
         {
-            if (element is VisualElement visual && !Renderers.TryGetValue(element, out _)
+            if (element is VisualElement visual && !Platform.Renderers.TryGetValue(element, out _)
                 && Registrar.Registered.GetHandlerType(element.GetType()) != null)
             {
-                Renderers.Add(element, null);
-                Renderers.AddOrUpdate(element, Platform.CreateRendererWithContext(visual, this));
+                Platform.Renderers.Add(element, null);
+                Platform.Renderers.AddOrUpdate(element, Platform.CreateRendererWithContext(visual, this));
             }
-            else if (element is ScrollView scroll && !Renderers.TryGetValue(element, out _))
+            else if (element is ScrollView scroll && !Platform.Renderers.TryGetValue(element, out _))
             {
                 // The platform's scroll view scrolls at once, so ScrollToAsync completes.
-                Renderers.Add(element, null);
+                Platform.Renderers.Add(element, null);
                 ((IScrollViewController)scroll).ScrollToRequested += (s, e) =>
                 {
                     scroll.SetScrolledPosition(e.ScrollX, e.ScrollY);

@@ -1,6 +1,7 @@
 // Stands in for Xamarin.Forms.Platform.Android's renderer and effect bases the app's renderers derive from, and
 // ColorExtensions. A renderer gets its element and creates its native view; nothing is drawn.
 using System;
+using System.Runtime.CompilerServices;
 using Android.Content;
 using Android.Widget;
 using Xamarin.Forms.Internals;
@@ -85,6 +86,12 @@ namespace Xamarin.Forms.Platform.Android
 
     public class Platform
     {
+        // The renderer made for each element on screen (FormsAppCompatActivity fills it as it draws).
+        internal static readonly ConditionalWeakTable<Element, IVisualElementRenderer> Renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
+
+        /// <summary>The renderer the platform made for the element; null until it is drawn.</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => Renderers.TryGetValue(element, out var renderer) ? renderer : null;
+
         /// <summary>The element's exported renderer (else a plain one), given the element.</summary>
         public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
         {

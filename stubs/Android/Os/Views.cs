@@ -368,8 +368,12 @@ namespace Android.Webkit
 
         public int ContentHeight { get; internal set; }
         internal WebViewClient Client { get; private set; }
+        /// <summary>The address the web view loaded itself; null while it shows the content it was given.</summary>
+        public string Url { get; private set; }
 
         public virtual void SetWebViewClient(WebViewClient client) => Client = client;
+
+        public virtual void LoadUrl(string url) => Url = url;
     }
 
     public interface IWebResourceRequest

@@ -45,7 +45,7 @@ namespace Plugin.PushNotification
         void OnError(string error);
     }
 
-    /// <summary>Shows an arriving notification in the device's notification shade (when the user allows notifications).</summary>
+    /// <summary>Shows an arriving notification in the device's notification shade (when the user allows notifications); a tap opens the app with its data.</summary>
     public class DefaultPushNotificationHandler : IPushNotificationHandler
     {
         public virtual void OnReceived(IDictionary<string, object> parameters)
@@ -55,7 +55,9 @@ namespace Plugin.PushNotification
                 var text = parameters.TryGetValue("title", out var title) | parameters.TryGetValue("body", out var body)
                     ? $"{title} {body}".Trim()
                     : string.Join(" ", parameters.Select(p => p.Key + "=" + p.Value));
-                DeviceState.RecordOpened("notification: " + text);
+                // A tap on it starts the app's launcher activity with the notification's data as the intent's extras.
+                var app = Application.Context.GetType().Assembly;
+                DeviceState.Notify(text, () => AndroidOS.TapNotification(app, parameters));
             }
         }
 

@@ -26,6 +26,9 @@ namespace StandIns
         /// <summary>True once the user left the app (its last activity finished).</summary>
         public static bool AppClosed { get; private set; }
 
+        /// <summary>Another app's screen the app opened (the device's settings...), over the app until Back; null when the app is on top.</summary>
+        public static string OtherApp { get; private set; }
+
         /// <summary>
         /// Queues the app's start on the main loop: creates the app's [Application] class (handle constructor) and calls
         /// OnCreate, then the [Activity(MainLauncher = true)] class with an Intent (ACTION_VIEW of deepLink when given,
@@ -59,6 +62,7 @@ namespace StandIns
         {
             MainLoop.Post(() =>
             {
+                ReturnToApp();
                 var type = LauncherActivity(app);
                 var running = Activities.LastOrDefault(a => a.GetType() == type);
                 if (running != null && type.GetCustomAttribute<ActivityAttribute>().LaunchMode == LaunchMode.SingleTask)
@@ -80,11 +84,16 @@ namespace StandIns
         });
 
         /// <summary>
-        /// Queues a press of the device's back key: an open dialog with buttons takes it first and is cancelled (answered
-        /// with its last button, the cancel or only one); else the top activity's OnBackPressed.
+        /// Queues a press of the device's back key: another app over the app closes and the app's activity comes back;
+        /// else an open dialog with buttons takes it and is cancelled (answered with its last button, the cancel or only
+        /// one); else the top activity's OnBackPressed.
         /// </summary>
         public static void Back() => MainLoop.Post(() =>
         {
+            if (ReturnToApp())
+            {
+                return;
+            }
             var dialog = DeviceState.Dialogs.LastOrDefault(d => d.Buttons.Count > 0);
             if (dialog != null)
             {
@@ -93,6 +102,18 @@ namespace StandIns
             }
             TopActivity?.OnBackPressed();
         });
+
+        /// <summary>
+        /// The user's touch on a link in a web view's content: the web view asks the client the app set
+        /// (ShouldOverrideUrlLoading) and loads the link itself unless the client took it.
+        /// </summary>
+        public static void TapLink(global::Android.Webkit.WebView view, string url)
+        {
+            if (view.Client?.ShouldOverrideUrlLoading(view, new LinkRequest(global::Android.Net.Uri.Parse(url))) != true)
+            {
+                view.LoadUrl(url);
+            }
+        }
 
         /// <summary>Destroys the app's activities and forgets the app (between tests; call on the main thread).</summary>
         public static void Reset()
@@ -105,6 +126,7 @@ namespace StandIns
             Application = null;
             Application.Context = null;
             AppClosed = false;
+            OtherApp = null;
         }
 
         private static Type LauncherActivity(Assembly app) =>
@@ -139,11 +161,42 @@ namespace StandIns
             });
         }
 
-        // Context.StartActivity with an intent for another app (settings, browser...): the device opens it.
+        // Context.StartActivity with an intent for another app (settings, browser...): the device opens it, and it takes
+        // the screen: the app's activity is paused and stopped until the user comes back.
         internal static void StartActivity(Intent intent)
         {
             var action = intent.Action ?? "";
-            DeviceState.RecordOpened(action.StartsWith("android.settings.") ? "settings: " + action.Substring(17) : "activity: " + intent);
+            var opened = action.StartsWith("android.settings.") ? "settings: " + action.Substring(17) : "activity: " + intent;
+            DeviceState.RecordOpened(opened);
+            MainLoop.Post(() =>
+            {
+                if (OtherApp == null)
+                {
+                    TopActivity?.PerformPause();
+                    TopActivity?.PerformStop();
+                }
+                OtherApp = opened;
+            });
+        }
+
+        // Closes another app that is over the app: the app's activity starts and resumes again. False when none was.
+        private static bool ReturnToApp()
+        {
+            if (OtherApp == null)
+            {
+                return false;
+            }
+            OtherApp = null;
+            TopActivity?.PerformStart();
+            TopActivity?.PerformResume();
+            return true;
+        }
+
+        private sealed class LinkRequest : global::Android.Webkit.IWebResourceRequest
+        {
+            public LinkRequest(global::Android.Net.Uri url) => Url = url;
+
+            public global::Android.Net.Uri Url { get; }
         }
 
         // The activity declares UiMode in ConfigurationChanges, so a night mode change reaches OnConfigurationChanged.
