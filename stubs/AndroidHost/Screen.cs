@@ -196,7 +196,7 @@ namespace AndroidHost
         {
             if (AndroidOS.OtherApp != null)
             {
-                return $"{AndroidOS.OtherApp} covers the screen; back returns to the app";
+                return CoveredByOtherApp;
             }
             if (DeviceState.Tap(target) || DeviceState.OpenNotification(target))
             {
@@ -222,8 +222,8 @@ namespace AndroidHost
                 return null;
             }
             // A link in a web view's content, by its text: the web view's Android client decides where it goes.
-            var links = Visible(CurrentPage).OfType<WebView>().Where(w => NativeView(w) != null)
-                .SelectMany(w => Links(w).Select(l => (View: NativeView(w), l.Text, l.Url))).ToList();
+            var links = Visible(CurrentPage).OfType<WebView>().Select(w => (Web: w, View: NativeView(w))).Where(w => w.View != null)
+                .SelectMany(w => Links(w.Web).Select(l => (w.View, l.Text, l.Url))).ToList();
             var link = links.FirstOrDefault(l => string.Equals(l.Text, target, StringComparison.OrdinalIgnoreCase));
             var element = link.View == null ? Find(target) : null;
             if (link.View == null && element == null)
@@ -250,10 +250,6 @@ namespace AndroidHost
             {
                 if (current is VisualElement visual && !visual.IsEnabled)
                 {
-                    if (!IsOnChain(current, element))
-                    {
-                        continue;
-                    }
                     return $"\"{target}\" is disabled";
                 }
                 switch (current)
@@ -299,7 +295,7 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// The views at the element's place, topmost first: at each grid around it, the visible children laid over it
+        /// The views at the element's place, topmost first: at each grid around it, the visible, enabled children laid over it
         /// (later in the grid, sharing a cell that they fill), then it, then (when it lets touches through) those under
         /// it in that cell; then the parent, up to the page.
         /// </summary>
@@ -311,7 +307,7 @@ namespace AndroidHost
                 if (child.Parent is Grid grid && child is View view)
                 {
                     var index = grid.Children.IndexOf(view);
-                    var overlapping = grid.Children.Where(s => s != view && s.IsVisible && Overlap(s, view)).Reverse().ToList();
+                    var overlapping = grid.Children.Where(s => s != view && s.IsVisible && s.IsEnabled && Overlap(s, view)).Reverse().ToList();
                     stack.InsertRange(0, overlapping.Where(s => grid.Children.IndexOf(s) > index
                         && s.HorizontalOptions.Alignment == LayoutAlignment.Fill && s.VerticalOptions.Alignment == LayoutAlignment.Fill));
                     stack.AddRange(overlapping.Where(s => grid.Children.IndexOf(s) < index && PassesTouches(view)));
@@ -338,24 +334,14 @@ namespace AndroidHost
             return false;
         }
 
-        private static bool IsOnChain(Element ancestor, Element element)
-        {
-            for (var current = element; current != null; current = current.Parent)
-            {
-                if (current == ancestor)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        private static string CoveredByOtherApp => $"{AndroidOS.OtherApp} covers the screen; back returns to the app";
 
         /// <summary>Types text into the entry, editor or search bar with that x:Name (or placeholder): its Text becomes text.</summary>
         public string Type(string name, string text)
         {
             if (AndroidOS.OtherApp != null)
             {
-                return $"{AndroidOS.OtherApp} covers the screen; back returns to the app";
+                return CoveredByOtherApp;
             }
             var input = Find(name) as InputView;
             if (input == null)
@@ -548,8 +534,8 @@ namespace AndroidHost
                         + string.Concat(pins.Take(30).Select(p => Environment.NewLine + "  » " + Clean(p.Label))) + (pins.Count > 30 ? Environment.NewLine + "  …" : "");
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "[busy]" : null;
-                case WebView web when NativeView(web)?.Url != null:
-                    return "[web] " + NativeView(web).Url;
+                case WebView web when NativeView(web) is { Url: string loaded }:
+                    return "[web] " + loaded;
                 case WebView web when web.Source is HtmlWebViewSource html:
                     var plain = Clean(Regex.Replace(Regex.Replace(html.Html ?? "", "(?s)<(style|script)[^>]*>.*?</\\1>|<[^>]*>", " "), @"\s+", " "));
                     return "[web] " + (plain?.Length > 300 ? plain.Substring(0, 300) + "…" : plain)
