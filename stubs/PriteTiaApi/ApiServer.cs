@@ -32,6 +32,9 @@ namespace PriteTiaApi
         /// <summary>Writes each request line to the console (the start command turns it on).</summary>
         public static bool LogToConsole { get; set; }
 
+        /// <summary>The Cache-Control header of a cached answer; null sends none.</summary>
+        public static string CacheControl { get; set; } = "private, max-age=60";
+
         internal static readonly JsonSerializerOptions Council = new(JsonSerializerDefaults.Web)
         {
             DefaultIgnoreCondition = JsonIgnoreCondition.Never,
@@ -242,7 +245,7 @@ namespace PriteTiaApi
 
         static string Denied(HttpContext c) => StringValues.IsNullOrEmpty(c.Request.Query["key"]) ? "REQUEST_DENIED" : null;
 
-        /// <summary>Writes JSON; a cached (★) answer carries a quoted ETag of its body and max-age, and is 304 when If-None-Match matches.</summary>
+        /// <summary>Writes JSON; a cached (★) answer carries a quoted ETag of its body and <see cref="CacheControl"/>, and is 304 when If-None-Match matches.</summary>
         static async Task Send(HttpContext c, object body, bool cached = false, int status = 200, JsonSerializerOptions options = null)
         {
             var bytes = JsonSerializer.SerializeToUtf8Bytes(body, options ?? Council);
@@ -250,7 +253,10 @@ namespace PriteTiaApi
             {
                 var tag = "\"" + Convert.ToHexString(SHA256.HashData(bytes), 0, 10).ToLowerInvariant() + "\"";
                 c.Response.Headers.ETag = tag;
-                c.Response.Headers.CacheControl = "private, max-age=60";
+                if (CacheControl != null)
+                {
+                    c.Response.Headers.CacheControl = CacheControl;
+                }
                 var sent = c.Request.Headers.IfNoneMatch.SelectMany(v => v.Split(',')).Select(v => v.Trim());
                 if (sent.Any(v => v == "*" || v == tag || v == "W/" + tag))
                 {

@@ -362,7 +362,7 @@ namespace PriteTiaApi
                 return new
                 {
                     addressId = s.AddressId,
-                    pushToken = s.PushToken ?? "",
+                    pushToken = s.PushToken,
                     binNotificationAvailable = a?.BinNotificationAvailable ?? false,
                     notificationTopics = s.NotificationTopics.ToArray(),
                     eventOccurrenceSubscriptions = s.EventOccurrenceSubscriptions.ToArray(),

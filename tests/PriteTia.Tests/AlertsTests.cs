@@ -113,6 +113,7 @@ namespace PriteTia.Tests
         [InlineData("push token", true)]
         [InlineData("address", true)]
         [InlineData("topic order", true)]
+        [InlineData("no push token", true)]
         public void SessionCheckRewritesTheServerSessionOnlyWhenItDiffers(string change, bool puts)
         {
             var phone = HomeWithTwoAlerts();
@@ -124,6 +125,7 @@ namespace PriteTia.Tests
                     case "push token": session.PushToken = "old-token"; break;
                     case "address": session.AddressId = 1001; break;
                     case "topic order": session.NotificationTopics.Reverse(); break;
+                    case "no push token": session.PushToken = null; break;
                 }
             }
             var before = Phone.Requests("PUT", "/session").Length;

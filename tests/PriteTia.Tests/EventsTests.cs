@@ -85,6 +85,8 @@ namespace PriteTia.Tests
             phone.Tap("toolbar#1");
             phone.See("Twilight Concert");
             Assert.DoesNotContain("search#1", phone.Text);
+            phone.Tap(Search); // opened again, with the search text already empty
+            Assert.DoesNotContain("Twilight Concert", phone.Text);
         }
 
         [Fact]
@@ -172,6 +174,26 @@ namespace PriteTia.Tests
         }
 
         [Fact]
+        public void AReminderSetFromANotificationWhileTheSearchIsOpenLeavesTheListWorking()
+        {
+            var phone = WhatsOn();
+            phone.Tap(Search);
+            DeviceState.ReceivePush(new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["title"] = "Concert", ["body"] = "Tonight", ["url"] = "pritetia://EventDetails/?eventSummaryId=3002&eventOccurrenceId=4011"
+            });
+            phone.Tap("Concert Tonight");
+            phone.See("Bring a picnic rug");
+            phone.Tap("tap#1"); // the reminder switch
+            phone.See("[switch#1] on");
+
+            phone.Back();
+
+            phone.Until(() => phone.Page is PublicEventsPage, "the events page");
+            phone.Settle();
+        }
+
+        [Fact]
         public void AMissingEventIsToldThenHome()
         {
             var phone = Phone.Start("pritetia://EventDetails/?eventSummaryId=3001&eventOccurrenceId=4999", Phone.StartAtHome());
@@ -216,6 +238,11 @@ namespace PriteTia.Tests
             Assert.Equal(new[] { 3, 10, 20 }, days.Select(d => d.Date.Day));
             Assert.Equal(new[] { 21, 11 }, days[1].Select(e => e.EventOccurrence.Id));
             Assert.Equal(21, vm.FeaturedEventModel.EventOccurrence.Id);
+
+            // No featured occurrence in the month, and the first featured event has none at all: nothing is featured.
+            days = vm.GroupEventByDate(new Categories { WhatsOn = new() }, new() { Summary(4, true), Summary(1, false, (11, 10, 15)) });
+            Assert.Equal(new[] { 10 }, days.Select(d => d.Date.Day));
+            Assert.Null(vm.FeaturedEventModel);
         }
     }
 }

@@ -1,6 +1,8 @@
+using System;
 using System.Linq;
 using PriteTia.ViewModels;
 using PriteTia.Views;
+using PriteTiaApi;
 using StandIns;
 using Xunit;
 
@@ -20,6 +22,9 @@ namespace PriteTia.Tests
             Assert.Equal(new[] { "New shade sails for the Esplanade playground", "Green waste drop-off free this weekend", "Council's draft budget open for comment",
                 "Road resurfacing on Sheridan Street", "Library holiday program announced", "Water restrictions move to Level 1" },
                 phone.ViewModel<NewsPageViewModel>().NewsItemViewModels.Select(n => n.FormattedHeadline));
+            // Told by calendar day at any hour: today's, yesterday's and a three-day-old article.
+            Assert.Equal(new[] { Copy.Today, Copy.Yesterday, $"3 {Copy.DaysAgo}" },
+                phone.ViewModel<NewsPageViewModel>().NewsItemViewModels.Take(3).Select(n => n.FormattedDate));
             phone.Tap("Road resurfacing on Sheridan Street");
             Assert.IsType<NewsDetailPage>(phone.Page);
             phone.See("Expect lane closures at night for two weeks.");
@@ -43,6 +48,43 @@ namespace PriteTia.Tests
             Assert.Equal(new[] { 200, 304 }, loads.Select(r => r.Status));
             Assert.True(string.IsNullOrEmpty(loads[0].IfNoneMatch));
             Assert.False(string.IsNullOrEmpty(loads[1].IfNoneMatch));
+        }
+
+        [Fact]
+        public void ListsWithoutCacheControlAreShown()
+        {
+            var cacheControl = ApiServer.CacheControl;
+            ApiServer.CacheControl = null;
+            try
+            {
+                var phone = Phone.StartAtHome();
+                phone.Tap("Council news");
+
+                phone.See("Water restrictions move to Level 1");
+            }
+            finally
+            {
+                ApiServer.CacheControl = cacheControl;
+            }
+        }
+
+        [Fact]
+        public void TwoQuickTapsOnHomeOpenOnePageAfterAnotherScreenHasClosed()
+        {
+            var phone = Phone.StartAtHome();
+            phone.Tap("Council news");
+            phone.See("Water restrictions move to Level 1");
+            phone.Back();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            var home = phone.ViewModel<HomePageViewModel>();
+            home.NewsCommand.Execute(null);
+            home.WhatsOnCommand.Execute(null);
+
+            phone.Until(() => phone.Page is NewsPage || phone.Page is PublicEventsPage, "a page opened");
+            phone.Settle();
+            Assert.Single(phone.Page.Navigation.NavigationStack, p => p is NewsPage || p is PublicEventsPage);
         }
 
         [Fact]

@@ -67,6 +67,25 @@ namespace PriteTia.Tests
         }
 
         [Fact]
+        public void AThingWhoseDetailsCannotBeFetchedLeavesTheMap()
+        {
+            var phone = AtTheMap();
+            PriteTiaApi.ApiServer.StopAsync().GetAwaiter().GetResult();
+            try
+            {
+                phone.Tap("Cairns Art Gallery");
+                MainLoop.RunFor(TimeSpan.FromSeconds(8)); // room for the failed request and any retries (1 + 2 + 3 s)
+
+                phone.Settle();
+                Assert.IsType<ThingsToDoPage>(phone.Page);
+            }
+            finally
+            {
+                PriteTiaApi.ApiServer.StartAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
         public void SearchedAddressGetsAPin()
         {
             var phone = AtTheMap();

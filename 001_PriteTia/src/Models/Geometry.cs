@@ -19,15 +19,14 @@ namespace PriteTia.Models
         public GeometryType Type;
 
         /// <summary>
-        /// The first value goes to Latitude and the second to Longitude; values are read as float,
-        /// losing double precision.
+        /// The first value goes to Latitude and the second to Longitude, read as double.
         /// </summary>
         private Point ExtractPoint(JContainer container)
         {
             return new Point
             {
-                Latitude = container[0].Value<float>(),
-                Longitude = container[1].Value<float>()
+                Latitude = container[0].Value<double>(),
+                Longitude = container[1].Value<double>()
             };
         }
 

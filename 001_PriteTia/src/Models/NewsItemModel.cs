@@ -61,8 +61,8 @@ namespace PriteTia.Models
             // The time of day is dropped and the parsed Kind is kept.
             var newsDate = new DateTime(newsDateTime.Year, newsDateTime.Month, newsDateTime.Day, 0, 0, 0, newsDateTime.Kind);
 
-            // Round to nearest day
-            var newsItemDiff = DateTime.UtcNow - newsDate;
+            // Whole days between the item's calendar day and today's
+            var newsItemDiff = DateTime.Today - newsDate;
             var roundedDays = System.Math.Round(newsItemDiff.TotalDays);
 
             if (roundedDays.Equals(0))

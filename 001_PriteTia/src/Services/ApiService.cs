@@ -70,7 +70,7 @@ namespace PriteTia.Services
                     ContractResolver = new CamelCasePropertyNamesContractResolver(),
                     Converters = { new StringEnumConverter() },
                     NullValueHandling = NullValueHandling.Ignore,
-                    DateFormatString = "yyyy-MM-dd hh:mm"
+                    DateFormatString = "yyyy-MM-dd HH:mm"
                 })
             };
         }
@@ -157,9 +157,9 @@ namespace PriteTia.Services
                 var eTag = response.Headers.ETag.Tag;
                 
                 // Cache lifetime follows the server's Cache-Control max-age, falling back to 600
-                // seconds (10 minutes) when none is given. The ETag is stored so the next request
-                // can be conditional.
-                _barrel.Add(key, result, cacheHeaders.MaxAge ?? TimeSpan.FromSeconds(600), eTag);
+                // seconds (10 minutes) when none is given, or no Cache-Control at all. The ETag is
+                // stored so the next request can be conditional.
+                _barrel.Add(key, result, cacheHeaders?.MaxAge ?? TimeSpan.FromSeconds(600), eTag);
             }
 
             return result;
@@ -558,9 +558,9 @@ namespace PriteTia.Services
                         var serverSessionTopics = session.NotificationTopics;
 
                         // Any difference in push token, address or topics triggers a full PUT that
-                        // replaces the server session with local state. A null server PushToken
-                        // makes this line throw.
-                        if (!session.PushToken.Equals(_helperSettings.PushTokenRegistration) ||
+                        // replaces the server session with local state. A server session with no
+                        // PushToken differs from any stored token.
+                        if (!string.Equals(session.PushToken, _helperSettings.PushTokenRegistration) ||
                             session.AddressId != address ||
                             !serverSessionTopics.SequenceEqual(currentSessionTopics))
                         {

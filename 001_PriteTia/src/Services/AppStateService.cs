@@ -173,8 +173,11 @@ namespace PriteTia.Services
                 // Recenter our download area
                 CurrentAreaForFeatures = CurrentAreaForFeatures.CombineWith(newArea).Scale(2);
                 FeaturesInTheCurrentArea = await DownloadFeaturesForCurrentArea(featureIds.ToList(), isInitial);
-                // Unlike the inside branch there is no null check here, so a null download throws.
-                FeaturesInTheCurrentArea.FromCache = false;
+                // As in the inside branch, FromCache is set only when there is a list.
+                if (FeaturesInTheCurrentArea != null)
+                {
+                    FeaturesInTheCurrentArea.FromCache = false;
+                }
                 _mvxLog.Debug("-------------- GetFeatureSummaries ends  ----------------");
                 return FeaturesInTheCurrentArea;
             }

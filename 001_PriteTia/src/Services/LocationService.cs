@@ -79,15 +79,15 @@ namespace PriteTia.Services
         }
 
         /// <summary>
-        /// LatitudeDegrees and LongitudeDegrees span the whole region, yet here they are added on
-        /// each side of the centre, so the box is twice the visible size in each direction.
+        /// LatitudeDegrees and LongitudeDegrees span the whole region, so half of each lies on
+        /// either side of the centre.
         /// </summary>
         public MapBoundingBoxModel GetBoundingBoxFromMapSpan(MapSpan visibleRegion)
         {
-            var southWestLat = visibleRegion.Center.Latitude - visibleRegion.LatitudeDegrees;
-            var southWestLon = visibleRegion.Center.Longitude - visibleRegion.LongitudeDegrees;
-            var northEastLat = visibleRegion.Center.Latitude + visibleRegion.LatitudeDegrees;
-            var northEastLon = visibleRegion.Center.Longitude + visibleRegion.LongitudeDegrees;
+            var southWestLat = visibleRegion.Center.Latitude - visibleRegion.LatitudeDegrees / 2;
+            var southWestLon = visibleRegion.Center.Longitude - visibleRegion.LongitudeDegrees / 2;
+            var northEastLat = visibleRegion.Center.Latitude + visibleRegion.LatitudeDegrees / 2;
+            var northEastLon = visibleRegion.Center.Longitude + visibleRegion.LongitudeDegrees / 2;
 
             var mapBoundingBox = new MapBoundingBoxModel
             {
@@ -178,10 +178,10 @@ namespace PriteTia.Services
         public Uri GetGoogleMapsDirection(string origin, string destination)
         {
             var appOriginUrl = origin;
-            var appDestination = destination;
+            var appDestination = Uri.EscapeDataString(destination);
 
-            // Origin and destination go into the path as they are; a "/" in either adds an extra
-            // segment to the path.
+            // The origin goes into the path as it is; the destination is escaped, so a "/", "&" or
+            // "#" in the address stays part of it.
             var webTravelUrl = $"https://www.google.com.au/maps/dir/" +
                              $"{appOriginUrl}/{appDestination}";
 
@@ -192,7 +192,8 @@ namespace PriteTia.Services
 
         public Uri GetAppleMapsDirection(string destination)
         {
-            var appDestination = destination;
+            // Escaped, so an "&" or "#" in the address does not end the query value.
+            var appDestination = Uri.EscapeDataString(destination);
             const string webUrl = @"http://maps.apple.com/?q=";
             var webTravelUrl = $"{webUrl}{appDestination}";
 

@@ -70,7 +70,7 @@ namespace PriteTia.Services
         }
 
 
-        private void OpenBrowser(string url)
+        private async void OpenBrowser(string url)
         {
             try
             {
@@ -78,8 +78,8 @@ namespace PriteTia.Services
                 // to the MvvmCross browser task.
                 if (Device.RuntimePlatform == Device.Android && Uri.IsWellFormedUriString(url, UriKind.Absolute))
                 {
-                    // Not awaited, so errors raised later are not caught by this try block.
-                    Browser.OpenAsync(url);
+                    // Awaited, so errors raised later are caught by this try block too.
+                    await Browser.OpenAsync(url);
                 }
                 else
                 {

@@ -18,6 +18,7 @@ namespace PriteTia.ViewModels
     public class AppOfflineViewModel : BaseViewModel
     {
         private readonly MvxSubscriptionToken _appOfflineSubscriptionToken;
+        private readonly MvxSubscriptionToken _applicationResumedSubscriptionToken;
         private INavigation _navigation;
         private readonly IMvxMessenger _mvxMessenger;
         private readonly IHelperSettings _helperSettings;
@@ -35,12 +36,11 @@ namespace PriteTia.ViewModels
                     CloseAppOfflinePage();
                 });
 
-            // The resumed subscription is added only if none exists and its token is not kept, so
-            // it is never unsubscribed here and fires CloseAppOfflinePage after this view
-            // disappears.
+            // The resumed subscription is added only if none exists; its token is kept so it ends
+            // when this view disappears.
             if (!_mvxMessenger.HasSubscriptionsFor<ApplicationResumedMessage>())
             {
-                _mvxMessenger.Subscribe<ApplicationResumedMessage>((message) =>
+                _applicationResumedSubscriptionToken = _mvxMessenger.Subscribe<ApplicationResumedMessage>((message) =>
                 {
                     CloseAppOfflinePage();
 
@@ -81,6 +81,7 @@ namespace PriteTia.ViewModels
             _helperSettings.AppOfflineShown = false;
             // Stops close requests reaching a page that is no longer shown.
             _mvxMessenger.Unsubscribe<CloseAppOfflineMessage>(_appOfflineSubscriptionToken);
+            _mvxMessenger.Unsubscribe<ApplicationResumedMessage>(_applicationResumedSubscriptionToken);
             Mvx.IoCProvider?.Resolve<ILoadingDialogService>()?.Hide(this);
             base.ViewDisappearing();
         }

@@ -25,9 +25,9 @@ namespace PriteTia.ViewModels
         private readonly bool _usesNetworkAvailability;
 
         /// <summary>
-        /// Shared by every instance, so navigation from any screen goes through the same lock.
+        /// One per screen, so disposing it when that screen goes affects no other screen.
         /// </summary>
-        private static readonly Mutex _navigationMutex = new Mutex();
+        private readonly Mutex _navigationMutex = new Mutex();
         private bool _isLoading;
 
         protected virtual Color StatusBarColor => (Color)(OnPlatform<Color>)ResourceHelper.GetResourceValue("StatusBarBackgroundColor");
@@ -53,8 +53,7 @@ namespace PriteTia.ViewModels
 
             if (viewFinishing)
             {
-                // Disposing the static mutex when one view finishes affects every other screen
-                // that later enters NavigateImpl.
+                // The mutex is this screen's own, so no other screen's NavigateImpl is affected.
                 _navigationMutex?.Dispose();
             }
         }
@@ -125,8 +124,8 @@ namespace PriteTia.ViewModels
 
                 if (IsLoading)
                 {
-                    // Leaves through the finally-less path, so the mutex is not released on this
-                    // branch.
+                    // Released here too, as the other path does, so no later wait blocks.
+                    _navigationMutex.ReleaseMutex();
                     return;
                 }
                 else

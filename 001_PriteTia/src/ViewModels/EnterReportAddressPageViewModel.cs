@@ -203,14 +203,14 @@ namespace PriteTia.ViewModels
             get
             {
                 // A new Command is made on each get, so the binding gets a fresh instance every
-                // time the property is read. The handler reads SelectedAddress without a null
-                // check.
+                // time the property is read. With no location chosen yet the result carries no
+                // position, so the caller keeps its previous one.
                 return new Command( async (o) =>
                 {
                         var address = new EnterReportAddressModel
                         {
-                            Latitude = SelectedAddress.Lat,
-                            Longitude = SelectedAddress.Lon,
+                            Latitude = SelectedAddress?.Lat ?? 0,
+                            Longitude = SelectedAddress?.Lon ?? 0,
                             Address = DisplayedAddress
                         };
                         await _navigation.Close<EnterReportAddressModel>(this, address);
@@ -454,12 +454,12 @@ namespace PriteTia.ViewModels
                     var parts = SelectedAddress.StreetAddress.Split(',');
                     if (parts.Length != 0)
                     {
-                        // Every comma-separated part containing "australia" (case-insensitive) is
-                        // dropped. Joining with ", " keeps the leading space of the remaining
-                        // parts, so the result can hold double spaces.
-                        var itemsToRemove = parts.Where(m => m.Trim().ToLower().Contains("australia"));
-                        var items = parts.Except(itemsToRemove);
-                        SelectedAddress.StreetAddress = string.Join(", ", items);
+                        // Every comma-separated part that is just "australia" (case-insensitive) is
+                        // dropped. The other parts are kept in order, repeats too, and trimmed
+                        // before they are joined with ", ".
+                        var itemsToRemove = parts.Where(m => m.Trim().ToLower() == "australia");
+                        var items = parts.Where(m => !itemsToRemove.Contains(m));
+                        SelectedAddress.StreetAddress = string.Join(", ", items.Select(m => m.Trim()));
                     }
 
                     var addressParts = SelectedAddress.StreetAddress.Split(' ');

@@ -54,6 +54,8 @@ namespace PriteTia.ViewModels
             var categories = await _appStateService.GetCategories();
 
             PublicEventCategories = ProcessCategories(categories);
+            // Raised again now that the list is set; the raises made while it was built saw none.
+            await RaisePropertyChanged(() => IsErrorVisible);
         }
 
         ObservableCollection<EventsCategories> ProcessCategories(Categories categories)
@@ -99,7 +101,8 @@ namespace PriteTia.ViewModels
         void ApplyFilterChanges()
         {
             var shouldRefreshContent = false;
-            foreach (var categoryKvp in PublicEventCategories)
+            // The list is still unset when the page is left before Initialize has loaded it.
+            foreach (var categoryKvp in PublicEventCategories ?? new ObservableCollection<EventsCategories>())
             {
                 // Stores the whole group in settings on every exit, even when no choice changed.
                 _helperSettings.CategoryEvents = categoryKvp;
@@ -113,8 +116,7 @@ namespace PriteTia.ViewModels
                         shouldRefreshContent = true;
                     }
 
-                    // Detaches handlers added in ProcessCategories; PublicEventCategories must be
-                    // set or this loop throws.
+                    // Detaches handlers added in ProcessCategories.
                     cat.PropertyChanged -= PublicEventCategory_PropertyChanged;
                 }
             }

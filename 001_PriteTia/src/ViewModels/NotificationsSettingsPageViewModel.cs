@@ -134,9 +134,11 @@ namespace PriteTia.ViewModels
 					{
 						if (!await DoUpdateNotifPrefs("councilJobs", JobsAtCouncilChecked))
 						{
-							// Rolls the toggle back when the server call fails. Passing false
-							// skips change notification, so the handler does not run again.
-							Set(ref _jobsAtCouncilChecked, !_jobsAtCouncilChecked, false);
+							// Rolls the toggle back when the server call fails. The switch is told,
+							// and the handler skips the change while _finishedLoading is false.
+							_finishedLoading = false;
+							JobsAtCouncilChecked = !JobsAtCouncilChecked;
+							_finishedLoading = true;
 						}
 					}
 
@@ -147,7 +149,9 @@ namespace PriteTia.ViewModels
 					{
 						if (!await DoUpdateNotifPrefs("waterRestrictionChanges", WaterRestrictionChanges))
 						{
-							Set(ref _waterRestrictionChanges, !_waterRestrictionChanges, false);
+							_finishedLoading = false;
+							WaterRestrictionChanges = !WaterRestrictionChanges;
+							_finishedLoading = true;
 						}
 					}
 
@@ -158,7 +162,9 @@ namespace PriteTia.ViewModels
 					{
 						if (!await DoUpdateNotifPrefs("adhoc", AdhocAlertsChecked))
 						{
-							Set(ref _adhocAlertsChecked, !_adhocAlertsChecked, false);
+							_finishedLoading = false;
+							AdhocAlertsChecked = !AdhocAlertsChecked;
+							_finishedLoading = true;
 						}
 					}
 
@@ -171,7 +177,9 @@ namespace PriteTia.ViewModels
 					{
 						if (!await DoUpdateNotifPrefs("binNight", BinNightReminders))
 						{
-							Set(ref _binNightReminders, !_binNightReminders, false);
+							_finishedLoading = false;
+							BinNightReminders = !BinNightReminders;
+							_finishedLoading = true;
 						}
 					}
 
@@ -190,43 +198,54 @@ namespace PriteTia.ViewModels
 				{
 					_loadingDialogService.Show(this);
 
-					// Update the _helperSettings
-					var address = _helperSettings.Address;
-					// Topic keys must be the same strings used by DoUpdateNotifPrefs and
-					// UpdateNotificationTopics.
-					List<string> notificationTopics = new List<string>();
-					if (WaterRestrictionChanges)
-						notificationTopics.Add("waterRestrictionChanges");
-					if (BinNotificationVisible && BinNightReminders)
-						notificationTopics.Add("binNight");
-					if (JobsAtCouncilChecked)
-						notificationTopics.Add("councilJobs");
-					if (AdhocAlertsChecked)
-						notificationTopics.Add("adhoc");
-
-					if (address != null)
+					try
 					{
-						// AddressId is a string; int.Parse throws if it is not numeric.
-						var response = await _apiService.PutSessionUpdateNotifications(int.Parse(address.AddressId), notificationTopics);
+						// Update the _helperSettings
+						var address = _helperSettings.Address;
+						// Topic keys must be the same strings used by DoUpdateNotifPrefs and
+						// UpdateNotificationTopics.
+						List<string> notificationTopics = new List<string>();
+						if (WaterRestrictionChanges)
+							notificationTopics.Add("waterRestrictionChanges");
+						if (BinNotificationVisible && BinNightReminders)
+							notificationTopics.Add("binNight");
+						if (JobsAtCouncilChecked)
+							notificationTopics.Add("councilJobs");
+						if (AdhocAlertsChecked)
+							notificationTopics.Add("adhoc");
+
+						if (address != null)
+						{
+							// AddressId is a string; int.Parse throws if it is not numeric, caught below.
+							var response = await _apiService.PutSessionUpdateNotifications(int.Parse(address.AddressId), notificationTopics);
 						
-						// Local preferences follow the topics the server sends back, not the ones
-						// requested; a null list turns every topic off.
-						var resultTopics = response.NotificationTopics ?? new string[0];
-						UpdateNotificationTopics(resultTopics);
-						_helperSettings.BinNotificationAvailable = response.BinNotificationAvailable;
+							// Local preferences follow the topics the server sends back, not the ones
+							// requested; a null list turns every topic off.
+							var resultTopics = response.NotificationTopics ?? new string[0];
+							UpdateNotificationTopics(resultTopics);
+							_helperSettings.BinNotificationAvailable = response.BinNotificationAvailable;
 
-						_helperSettings.HomeAddressSet = true;
+							_helperSettings.HomeAddressSet = true;
+						}
+						else
+						{
+							// With no saved address the request is sent with -1.
+							var response = await _apiService.PutSessionUpdateNotifications(-1, notificationTopics);
+
+							var resultTopics = response.NotificationTopics ?? new string[0];
+							UpdateNotificationTopics(resultTopics);
+						}
 					}
-					else
+					catch (Exception e)
 					{
-						// With no saved address the request is sent with -1.
-						var response = await _apiService.PutSessionUpdateNotifications(-1, notificationTopics);
-
-						var resultTopics = response.NotificationTopics ?? new string[0];
-						UpdateNotificationTopics(resultTopics);
+						// A failed request goes on as a refused one does, so the page can still be left.
+						_mvxLog.ErrorException("Saving the alert choice failed", e);
 					}
-
-					_loadingDialogService.Hide(this);
+					finally
+					{
+						// Hidden on every path, so a failed request does not leave it shown.
+						_loadingDialogService.Hide(this);
+					}
 
 					// Set after the request, so later toggles on this page update the server one
 					// by one.

@@ -143,6 +143,7 @@ namespace PriteTia.ViewModels
             {
                 ResultEvents = null;
                 FeaturedEventModel = null;
+                await RaisePropertyChanged(() => ResultEvents);
             }
             else
             {
@@ -254,9 +255,9 @@ namespace PriteTia.ViewModels
                 await RaisePropertyChanged(() => FeaturedEventModel);
             }
 
-            // ResultEvents is null after a search is opened, a month is changed or an empty load,
-            // and this loop needs a list to run over.
-            foreach (var de in ResultEvents)
+            // ResultEvents is null after a search is opened, a month is changed or an empty load;
+            // then there is no listed occurrence to update.
+            foreach (var de in ResultEvents ?? Enumerable.Empty<DateEvents>())
             {
                 var e = de.FirstOrDefault(x => x.EventOccurrence.Id == updatedEventNotificationOccurrence.Id);
                 if (e != null)
@@ -338,7 +339,7 @@ namespace PriteTia.ViewModels
         public ObservableCollection<DateEvents> GroupEventByDate(Categories categories, List<EventSummary> eventSummaries)
         {
             var final = new ObservableCollection<DateEvents>();
-            foreach (var publicEventCategory in categories.PublicEvents)
+            foreach (var publicEventCategory in categories?.PublicEvents ?? new List<PublicEventInfo>())
             {
                 // Categories new to the stored list are added by label and switched on by default,
                 // so a category created on the server shows up selected.
@@ -360,13 +361,13 @@ namespace PriteTia.ViewModels
             {
                 foreach (var es in eventSummaries)
                 {
-                    // An occurrence counts for the month if it starts or ends inside the range;
-                    // one that starts before and ends after the range matches neither test and is
-                    // left out.
+                    // An occurrence counts for the month if it starts or ends inside the range, or
+                    // starts before and ends after it.
                     foreach (var occurrence in
                         es.Occurrences.Where(
                             eo => (eo.StartDateTime >= _startDate && eo.StartDateTime <= _endDate) ||
-                                  (eo.EndDateTime >= _startDate && eo.EndDateTime <= _endDate)).ToList())
+                                  (eo.EndDateTime >= _startDate && eo.EndDateTime <= _endDate) ||
+                                  (eo.StartDateTime < _startDate && eo.EndDateTime > _endDate)).ToList())
                     {
                         var sd = occurrence.StartDateTime;
 
@@ -444,8 +445,7 @@ namespace PriteTia.ViewModels
 
                 // When no featured occurrence falls inside the range, the first featured summary
                 // is used with its first occurrence, which may lie outside the shown month. If
-                // that summary has no occurrences, the occurrence is null and the reminder lookup
-                // below throws.
+                // that summary has no occurrences, there is no featured event.
                 if (featuredEventSummary == null && eventSummaries != null)
                 {
                     var list = eventSummaries.Where(item => item.Featured);
@@ -456,7 +456,7 @@ namespace PriteTia.ViewModels
                     }
                 }
 
-                if (featuredEventSummary != null)
+                if (featuredEventSummary != null && featuredEventOccurenceModel != null)
                 {
                     FeaturedEventModel = new PublicEventDetailsModel()
                     {

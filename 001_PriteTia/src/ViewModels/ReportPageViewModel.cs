@@ -963,7 +963,8 @@ namespace PriteTia.ViewModels
                 catch (MediaPermissionException)
                 {
                     // A permission failure inside the media plugin ends the flow without showing
-                    // the generic error alert.
+                    // the generic error alert; listeners still hear that the app is back.
+                    _messenger.Publish(new NavigatingExternallyMessage(this) { NavigationStarted = false });
                     return;
                 }
 

@@ -62,9 +62,10 @@ namespace PriteTia.ViewModels
 
         public IMvxAsyncCommand DoneButtonCommand => new MvxAsyncCommand(async () =>
         {
-            // Single throws when no category, or more than one, is checked.
-            CategoryWrapper item = Categories.Single(m => m.IsChecked == true);
-            SelectCategoryPageResultModel result = new SelectCategoryPageResultModel() { SelectedCategoryLabel = item.Category.Label, SelectedCategoryId = item.Category.Id, IsCategory = false };
+            // With no category checked the page closes with no result, as a cancel does; it still
+            // throws when more than one is checked.
+            CategoryWrapper item = Categories.SingleOrDefault(m => m.IsChecked == true);
+            SelectCategoryPageResultModel result = item == null ? null : new SelectCategoryPageResultModel() { SelectedCategoryLabel = item.Category.Label, SelectedCategoryId = item.Category.Id, IsCategory = false };
             await _navigationService.Close(this, result);
             return;
         });

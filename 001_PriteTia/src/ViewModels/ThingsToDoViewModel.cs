@@ -439,7 +439,14 @@ namespace PriteTia.ViewModels
                     return;
                 }
 
-                await DoGetFeature(selectedSummary);
+                try
+                {
+                    await DoGetFeature(selectedSummary);
+                }
+                catch (Exception ex)
+                {
+                    _mvxLog.ErrorException("Error getting feature", ex);
+                }
             });
 
         private CameraUpdate _initialLocation;
@@ -586,12 +593,12 @@ namespace PriteTia.ViewModels
             });
 
         /// <summary>
-        /// Only one address pin is kept. The previous address pin is removed from the list before
-        /// the new one is added, and the list is then reassigned so that MapPins raises a change.
+        /// Only one address pin is kept. The previous address pin is removed from a copy of the list
+        /// before the new one is added, and the copy is then assigned so that MapPins raises a change.
         /// </summary>
         private void UpdateSelectedAddressPin(Position position, string label = "")
         {
-            var mapPins = MapPins;
+            var mapPins = MapPins?.ToList();
             if (mapPins == null)
             {
                 mapPins = new List<Pin>();
@@ -862,8 +869,9 @@ namespace PriteTia.ViewModels
                     var geometry = new Stack<Geometry>();
                     geometry.Push(featureSummary.Geometry);
 
-                    // Set category icons to whatever the current category is
-                    var category = thingsToDoList.SingleOrDefault(c => c.Id == featureSummary.Properties.Categories.First());
+                    // Set category icons to whatever the current category is; a feature with no
+                    // category gets no icon
+                    var category = thingsToDoList.SingleOrDefault(c => c.Id == featureSummary.Properties.Categories?.FirstOrDefault());
                     if (category != null)
                     {
                         featureSummary.CategoryIcon = category.IconName;
@@ -951,11 +959,13 @@ namespace PriteTia.ViewModels
                 }
 
 
+                // The callback reads this refresh's own lists, not the shared properties that a
+                // later refresh may already have replaced.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     MapPins = mapPins;
-                    MapPolylines = Lines.Select(p => p.ToGoogleMaps()).ToList();
-                    MapPolygons = Polygons.Select(p => p.ToGoogleMaps()).ToList();
+                    MapPolylines = lines.Select(p => p.ToGoogleMaps()).ToList();
+                    MapPolygons = polygons.Select(p => p.ToGoogleMaps()).ToList();
                 });
 
                 _mvxLog.Debug($"Pins {Pins.Count} Polygons={Polygons.Count} Lines={Lines.Count}");

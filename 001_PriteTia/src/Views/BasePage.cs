@@ -17,6 +17,8 @@ namespace PriteTia.Views
         protected override void OnViewModelSet()
         {
             base.OnViewModelSet();
+            // Removed first, so setting the same model again does not attach the handler twice.
+            ((INotifyPropertyChanged)this.ViewModel).PropertyChanged -= OnViewModelPropertyChanged;
             ((INotifyPropertyChanged)this.ViewModel).PropertyChanged += OnViewModelPropertyChanged;
 
             if (this._lastViewModel is null || this._lastViewModel == this.ViewModel)

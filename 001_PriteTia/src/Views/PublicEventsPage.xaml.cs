@@ -41,13 +41,7 @@ namespace PriteTia.Views
 
         public PublicEventsPage()
         {
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception)
-            {
-            }
+            InitializeComponent();
 
             SizeChanged += OnSizeChanged;
         }

@@ -26,9 +26,8 @@ namespace PriteTia.Droid.CustomRenderers
         protected override void OnElementChanged(ElementChangedEventArgs<Frame> e)
         {
             base.OnElementChanged(e);
-            // e.NewElement is read without a null check, so this assumes the renderer is never
-            // detached with a null new element.
-            if (e.NewElement.HasShadow)
+            // A detached renderer gets no new element, and then there is no shadow to set.
+            if (e.NewElement?.HasShadow == true)
             {
                 //Set shadow caster to view and control
                 ViewCompat.SetElevation(this, 20);

@@ -32,9 +32,9 @@ namespace PriteTia.Droid.CustomRenderers
             _extendableWebView = e.NewElement as ExtendableWebView;
             _webView = Control;
 
-            // The client is attached only on the first attach. A later element swap keeps the
-            // client holding the earlier ExtendableWebView.
-            if (e.OldElement == null)
+            // A new client is attached for each new element, so after a swap it holds the
+            // current ExtendableWebView.
+            if (e.NewElement != null)
             {
                 _webView.SetWebViewClient(new ExtendableWebViewClient(_extendableWebView));
             }

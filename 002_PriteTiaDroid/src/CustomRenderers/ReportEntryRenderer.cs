@@ -16,7 +16,8 @@ namespace PriteTia.Droid.CustomRenderers
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Entry> e)
         {
             base.OnElementChanged(e);
-            if (Element.BindingContext is ReportPageViewModel vm)
+            // Element is null once the renderer is detached.
+            if (Element?.BindingContext is ReportPageViewModel vm)
             {
                 // Only the first ReportPageViewModel found is kept. Later binding contexts do not
                 // replace it.
