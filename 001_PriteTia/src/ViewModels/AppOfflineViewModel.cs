@@ -81,7 +81,8 @@ namespace PriteTia.ViewModels
             _helperSettings.AppOfflineShown = false;
             // Stops close requests reaching a page that is no longer shown.
             _mvxMessenger.Unsubscribe<CloseAppOfflineMessage>(_appOfflineSubscriptionToken);
-            _mvxMessenger.Unsubscribe<ApplicationResumedMessage>(_applicationResumedSubscriptionToken);
+            // No token when another screen already listened for resumes; disposing one unsubscribes it.
+            _applicationResumedSubscriptionToken?.Dispose();
             Mvx.IoCProvider?.Resolve<ILoadingDialogService>()?.Hide(this);
             base.ViewDisappearing();
         }
