@@ -134,11 +134,8 @@ namespace PriteTia.ViewModels
 					{
 						if (!await DoUpdateNotifPrefs("councilJobs", JobsAtCouncilChecked))
 						{
-							// Rolls the toggle back when the server call fails. The switch is told,
-							// and the handler skips the change while _finishedLoading is false.
-							_finishedLoading = false;
-							JobsAtCouncilChecked = !JobsAtCouncilChecked;
-							_finishedLoading = true;
+							// Rolls the toggle back when the server call fails.
+							RollBack(() => JobsAtCouncilChecked = !JobsAtCouncilChecked);
 						}
 					}
 
@@ -149,9 +146,7 @@ namespace PriteTia.ViewModels
 					{
 						if (!await DoUpdateNotifPrefs("waterRestrictionChanges", WaterRestrictionChanges))
 						{
-							_finishedLoading = false;
-							WaterRestrictionChanges = !WaterRestrictionChanges;
-							_finishedLoading = true;
+							RollBack(() => WaterRestrictionChanges = !WaterRestrictionChanges);
 						}
 					}
 
@@ -162,9 +157,7 @@ namespace PriteTia.ViewModels
 					{
 						if (!await DoUpdateNotifPrefs("adhoc", AdhocAlertsChecked))
 						{
-							_finishedLoading = false;
-							AdhocAlertsChecked = !AdhocAlertsChecked;
-							_finishedLoading = true;
+							RollBack(() => AdhocAlertsChecked = !AdhocAlertsChecked);
 						}
 					}
 
@@ -177,9 +170,7 @@ namespace PriteTia.ViewModels
 					{
 						if (!await DoUpdateNotifPrefs("binNight", BinNightReminders))
 						{
-							_finishedLoading = false;
-							BinNightReminders = !BinNightReminders;
-							_finishedLoading = true;
+							RollBack(() => BinNightReminders = !BinNightReminders);
 						}
 					}
 
@@ -188,6 +179,17 @@ namespace PriteTia.ViewModels
 					_helperSettings.BinNightPreference = BinNotificationVisible && BinNightReminders;
 					break;
 			}
+		}
+
+		/// <summary>
+		/// Sets a toggle back so the switch shows it; the handler skips that change while
+		/// _finishedLoading is false, so nothing is sent to the server again.
+		/// </summary>
+		private void RollBack(Action setBack)
+		{
+			_finishedLoading = false;
+			setBack();
+			_finishedLoading = true;
 		}
 
 		public IMvxAsyncCommand DoneButtonCommand
