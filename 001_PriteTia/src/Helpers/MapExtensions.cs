@@ -6,8 +6,6 @@ namespace PriteTia.Helpers
 {
     /// <summary>
     /// Turns the app's map features into GoogleMaps pins and shapes, each tagged with its feature.
-    /// GeoJSON gives longitude first, and Geometry keeps that order in Point.Latitude/Longitude, so
-    /// the two are swapped back here.
     /// </summary>
     public static class MapExtensions
     {
@@ -32,7 +30,7 @@ namespace PriteTia.Helpers
                 IsClickable = true,
                 Tag = line.FeatureSummary
             };
-            foreach (var position in line.Points.Select(p => new Position(p.Longitude, p.Latitude)))
+            foreach (var position in line.Points.Select(p => new Position(p.Latitude, p.Longitude)))
             {
                 polyline.Positions.Add(position);
             }
@@ -51,7 +49,7 @@ namespace PriteTia.Helpers
                 IsClickable = true,
                 Tag = shape.FeatureSummary
             };
-            foreach (var position in shape.Points.Select(p => new Position(p.Longitude, p.Latitude)))
+            foreach (var position in shape.Points.Select(p => new Position(p.Latitude, p.Longitude)))
             {
                 polygon.Positions.Add(position);
             }

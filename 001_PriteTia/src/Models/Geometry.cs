@@ -19,14 +19,14 @@ namespace PriteTia.Models
         public GeometryType Type;
 
         /// <summary>
-        /// The first value goes to Latitude and the second to Longitude, read as double.
+        /// GeoJSON gives the longitude first, then the latitude, each read as double.
         /// </summary>
         private Point ExtractPoint(JContainer container)
         {
             return new Point
             {
-                Latitude = container[0].Value<double>(),
-                Longitude = container[1].Value<double>()
+                Longitude = container[0].Value<double>(),
+                Latitude = container[1].Value<double>()
             };
         }
 
@@ -73,7 +73,7 @@ namespace PriteTia.Models
         [JsonIgnore]
         public List<Point> Polygon => ExtractPolygon(Coordinates);
 
-        //MultiLine
+        //LineString
         [JsonIgnore]
         public List<Point> Line => ExtractLine(Coordinates);
 
@@ -88,23 +88,23 @@ namespace PriteTia.Models
         {
             get
             {
-                var points = new List<List<Point>>();
+                var lines = new List<List<Point>>();
 
                 // Three levels deep: lines, then points, then coordinate pairs.
-                foreach (var token1 in Coordinates)
+                foreach (var lineToken in Coordinates)
                 {
-                    var container = token1.Value<JContainer>();
-                    var item = new List<Point>();
-                    foreach (var token2 in container)
+                    var container = lineToken.Value<JContainer>();
+                    var line = new List<Point>();
+                    foreach (var pointToken in container)
                     {
-                        var ptContainer = token2.Value<JContainer>();
+                        var ptContainer = pointToken.Value<JContainer>();
                         var point = ExtractPoint(ptContainer);
-                        item.Add(point);
+                        line.Add(point);
                     }
-                    points.Add(item);
+                    lines.Add(line);
                 }
 
-                return points;
+                return lines;
             }
         }
 

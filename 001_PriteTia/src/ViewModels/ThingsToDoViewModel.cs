@@ -896,7 +896,7 @@ namespace PriteTia.ViewModels
                             case GeometryType.Point:
                                 var pin = new PinEx
                                 {
-                                    Coords = new Position(g.Point.Longitude, g.Point.Latitude),
+                                    Coords = new Position(g.Point.Latitude, g.Point.Longitude),
                                     FeatureSummary = featureSummary
                                 };
 
