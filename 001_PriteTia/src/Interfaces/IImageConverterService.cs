@@ -12,14 +12,14 @@ namespace PriteTia.Interfaces
         /// <summary>
         /// Runs synchronously and returns the bytes directly, not a Task.
         /// </summary>
-        byte[] ConvertViewToImageBytesAsync(View view);
+        byte[] ConvertViewToImageBytes(View view);
 
         /// <summary>
         /// Each result keeps its input's cache key, so the images can be matched back to the view
         /// pair that produced them.
         /// </summary>
         List<(ThingsToDoIconCache.Key cacheKey, byte[] unselectedImageBytes, byte[] selectedImageBytes)>
-            ConvertViewsToImageBytesAsync(
+            ConvertViewsToImageBytes(
                 List<(ThingsToDoIconCache.Key cacheKey, View unselectedView, View selectedView)> views);
     }
 }

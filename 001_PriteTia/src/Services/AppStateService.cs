@@ -224,8 +224,8 @@ namespace PriteTia.Services
                 if (!_pinImageCache.ContainsKey(key))
                 {
                     var values = new ThingsToDoIconCache.Value(
-                        _imageConverterService.ConvertViewToImageBytesAsync(thingToDoCategory.ToUnselectedPinView()),
-                        _imageConverterService.ConvertViewToImageBytesAsync(thingToDoCategory.ToSelectedPinView()));
+                        _imageConverterService.ConvertViewToImageBytes(thingToDoCategory.ToUnselectedPinView()),
+                        _imageConverterService.ConvertViewToImageBytes(thingToDoCategory.ToSelectedPinView()));
 
                     _pinImageCache[key] = values;
                 }
@@ -255,15 +255,13 @@ namespace PriteTia.Services
             viewList.AddRange(allThings.Select(c =>
                 (new ThingsToDoIconCache.Key(c.IconName, c.IconColour), c.ToUnselectedPinView(), c.ToSelectedPinView())));
 
-            var results = _imageConverterService.ConvertViewsToImageBytesAsync(viewList);
+            var results = _imageConverterService.ConvertViewsToImageBytes(viewList);
 
             foreach (var (key, unselected, selected) in results)
             {
-                var imageKey = key;
-
-                if (!_pinImageCache.ContainsKey(imageKey))
+                if (!_pinImageCache.ContainsKey(key))
                 {
-                    _pinImageCache[imageKey] = new ThingsToDoIconCache.Value(unselected, selected);
+                    _pinImageCache[key] = new ThingsToDoIconCache.Value(unselected, selected);
                 }
             }
         }
@@ -271,8 +269,8 @@ namespace PriteTia.Services
         private void CreateDefaultIconsIos()
         {
             _pinImageCache[ThingsToDoIconCache.Key.Default] = new ThingsToDoIconCache.Value(
-                _imageConverterService.ConvertViewToImageBytesAsync(ThingsToDoCategoryExtensions.CreateDefaultUnselectedPinView()),
-                _imageConverterService.ConvertViewToImageBytesAsync(ThingsToDoCategoryExtensions.CreateDefaultSelectedPinView()));
+                _imageConverterService.ConvertViewToImageBytes(ThingsToDoCategoryExtensions.CreateDefaultUnselectedPinView()),
+                _imageConverterService.ConvertViewToImageBytes(ThingsToDoCategoryExtensions.CreateDefaultSelectedPinView()));
         }
 
         /// <summary>

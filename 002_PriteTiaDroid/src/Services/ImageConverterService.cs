@@ -16,7 +16,7 @@ namespace PriteTia.Droid.Services
     /// </summary>
     public class ImageConverterService : IImageConverterService
     {
-        public byte[] ConvertViewToImageBytesAsync(View view)
+        public byte[] ConvertViewToImageBytes(View view)
         {
             var context = FormsActivity.Instance;
             var density = context.Resources.DisplayMetrics.Density;
@@ -38,11 +38,11 @@ namespace PriteTia.Droid.Services
         }
 
         public List<(ThingsToDoIconCache.Key cacheKey, byte[] unselectedImageBytes, byte[] selectedImageBytes)>
-            ConvertViewsToImageBytesAsync(
+            ConvertViewsToImageBytes(
                 List<(ThingsToDoIconCache.Key cacheKey, View unselectedView, View selectedView)> views)
         {
-            return views.Select(v => (v.cacheKey, ConvertViewToImageBytesAsync(v.unselectedView),
-                ConvertViewToImageBytesAsync(v.selectedView))).ToList();
+            return views.Select(v => (v.cacheKey, ConvertViewToImageBytes(v.unselectedView),
+                ConvertViewToImageBytes(v.selectedView))).ToList();
         }
     }
 }
