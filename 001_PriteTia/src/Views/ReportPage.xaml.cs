@@ -88,7 +88,7 @@ namespace PriteTia.Views
                              EmailReportEntry.Unfocus();
                              NameReportEntry.Unfocus();
                              CommentsReportEditor.Unfocus();
-                             LocationReportEditor.Unfocus();
+                             LocationReportEntry.Unfocus();
                              PhoneNumberEntry.Unfocus();
                          }
                      });
