@@ -8,7 +8,7 @@ namespace PriteTia.CustomControls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CategoryPinView : StackLayout
     {
-        public static readonly BindableProperty IconColourProperty = BindableProperty.Create(nameof(IconColour), typeof(Color), typeof(CategoryPinView), Color.FromHex("#005a94"), BindingMode.TwoWay);
+        public static readonly BindableProperty IconColourProperty = BindableProperty.Create(nameof(IconColour), typeof(Color), typeof(CategoryPinView), Color.FromHex(Constants.DefaultCategoryColorHex), BindingMode.TwoWay);
         public Color IconColour
         {
             get { return (Color)GetValue(IconColourProperty); }

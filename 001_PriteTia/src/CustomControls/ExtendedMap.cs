@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
+using PriteTia.Helpers;
 using PriteTia.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
@@ -14,7 +15,7 @@ namespace PriteTia.CustomControls
     public class ExtendedMap : Map
     {
         public static readonly BindableProperty MapInitialZoomLevelProperty =
-            BindableProperty.Create(nameof(MapInitialZoomLevel), typeof(double), typeof(ExtendedMap), 13d);
+            BindableProperty.Create(nameof(MapInitialZoomLevel), typeof(double), typeof(ExtendedMap), Constants.DefaultGoogleMapsCameraZoom);
 
         /// <summary>
         /// A span set from outside moves the camera onto it; each camera stop writes the region

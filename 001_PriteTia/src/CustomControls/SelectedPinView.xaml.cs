@@ -19,7 +19,7 @@ namespace PriteTia.CustomControls
 		}
 
 		public static readonly BindableProperty IconColourProperty =
-			BindableProperty.Create("IconColour", typeof(Color), typeof(SelectedPinView), Color.FromHex("#005a94"));
+			BindableProperty.Create("IconColour", typeof(Color), typeof(SelectedPinView), Color.FromHex(Helpers.Constants.DefaultCategoryColorHex));
 
 		/// <summary>
 		/// The default icon is looked up once, when the class is first initialised.

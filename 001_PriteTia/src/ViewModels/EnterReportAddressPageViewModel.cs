@@ -80,7 +80,7 @@ namespace PriteTia.ViewModels
             
             // The initial camera sits at zoom 13 on the default position until Initialize moves
             // the map.
-            InitialLocation = CameraUpdateFactory.NewPositionZoom(_locationService.DefaultMapPosition, 13);
+            InitialLocation = CameraUpdateFactory.NewPositionZoom(_locationService.DefaultMapPosition, Constants.DefaultGoogleMapsCameraZoom);
         }
         
         public override void Prepare(EnterReportAddressModel model)

@@ -203,7 +203,7 @@ namespace PriteTia.ViewModels
                         // PatchSessionRemoveAddress throws, these lines never run.
                         _helperSettings.Address = null;
                         _helperSettings.HomeAddressSet = false;
-                        _helperSettings.MapInitialZoomLevel = 13d;
+                        _helperSettings.MapInitialZoomLevel = Constants.DefaultGoogleMapsCameraZoom;
                         // The menu is refreshed before navigating so it no longer reflects a saved
                         // address.
                         _messenger.Publish(new RefreshMainMenuMessage(this));

@@ -176,7 +176,7 @@ namespace PriteTia.ViewModels
             ValidateCommentCommand = new MvxCommand(() => { ValidateComment(); });
             CameraCommand = new MvxAsyncCommand(async () => await ExecuteCameraCommand(), () => CanExecuteCameraCommand);
             SubmitFormCommand = new Command(async () => await NavigateImpl(ExecuteSubmitFormCommand), () => CanSubmitForm);
-            InitialLocation = CameraUpdateFactory.NewPositionZoom(_locationService.DefaultMapPosition, 13d);
+            InitialLocation = CameraUpdateFactory.NewPositionZoom(_locationService.DefaultMapPosition, Constants.DefaultGoogleMapsCameraZoom);
             CurrentMapSpan = _locationService.GetMapSpanForPosition(_locationService.DefaultMapPosition, 1d);
         }
 

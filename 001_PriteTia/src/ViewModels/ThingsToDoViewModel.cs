@@ -135,7 +135,7 @@ namespace PriteTia.ViewModels
 
 
             _initialPosition = _locationService.DefaultMapPosition;
-            _initialZoom = 13;
+            _initialZoom = Constants.DefaultGoogleMapsCameraZoom;
             _latLonTolerance = 0.00001;
             InitialLocation = CameraUpdateFactory.NewPositionZoom(_initialPosition, _initialZoom );
 
