@@ -170,7 +170,7 @@ namespace PriteTia.Droid
             Delegate.SetLocalNightMode(AndroidX.AppCompat.App.AppCompatDelegate.ModeNightYes);
         }
 
-        private void OnThemeChanged(object arg1, Theme theme)
+        private void OnThemeChanged(object sender, Theme theme)
         {
             SetAppTheme(theme);
         }

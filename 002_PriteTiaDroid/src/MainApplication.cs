@@ -23,7 +23,7 @@ namespace PriteTia.Droid
             base.OnCreate();
 
             // Android 8.0 requires a notification channel
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
             {
                 PushNotificationManager.DefaultNotificationChannelId  = GetString(Resource.String.default_notification_channel_id);
                 PushNotificationManager.DefaultNotificationChannelName = GetString(Resource.String.default_notification_channel_name);

@@ -110,7 +110,7 @@ namespace PriteTia.Droid
         protected override void InitializeFirstChance()
         {
             var connectivityManager = (ConnectivityManager)ApplicationContext.GetSystemService(Context.ConnectivityService);
-            var defaultProxy = (int)Build.VERSION.SdkInt >= 23 ? connectivityManager.DefaultProxy : GetActiveDefaultProxyLollipop(connectivityManager);
+            var defaultProxy = Build.VERSION.SdkInt >= BuildVersionCodes.M ? connectivityManager.DefaultProxy : GetActiveDefaultProxyLollipop(connectivityManager);
             if (defaultProxy != null)
             {
                 _defaultProxyHost = defaultProxy.Host;
@@ -150,7 +150,7 @@ namespace PriteTia.Droid
                 {
                     // Forms.Init needs a Context. It uses the top activity when one exists,
                     // otherwise the application context.
-                    var current = (Context)Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>()?.Activity ?? ApplicationContext;
+                    var current = Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>()?.Activity ?? ApplicationContext;
                     Forms.Init(current, null, GetViewAssemblies()?.FirstOrDefault() ?? current.GetType().Assembly);
                 }
 

@@ -25,8 +25,7 @@ namespace PriteTia.Droid.CustomRenderers
             {
                 // This cast assumes the renderer is registered only for ExtendedMap and throws for
                 // any other Map.
-                var handler = ((ExtendedMap)Element);
-                handler.RaiseOnMapReady();
+                ((ExtendedMap)Element).RaiseOnMapReady();
             }
         }
     }

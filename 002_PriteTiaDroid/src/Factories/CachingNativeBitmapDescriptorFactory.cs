@@ -24,11 +24,8 @@ namespace PriteTia.Droid.Factories
                 // Descriptors that share an Id share one native bitmap, so markers using the same
                 // image reuse it. Later descriptors with a cached Id get the first native result
                 // even if their image differs.
-                BitmapDescriptor resultBitmapDescriptor = _cache.GetOrAdd(bitmapDescriptor.Id, _ =>
+                return _cache.GetOrAdd(bitmapDescriptor.Id, _ =>
                     defaultFactory.ToNative(bitmapDescriptor));
-
-                return resultBitmapDescriptor;
-
             }
             // With no Id there is no cache key, so a new native descriptor is built on every call.
             return defaultFactory.ToNative(bitmapDescriptor);

@@ -21,7 +21,7 @@ namespace PriteTia.Droid.Services
         }
 
         /// <summary>
-        /// currentMonth is 1-12, as DateTime.Month gives it (its only caller passes _startDate.Month).
+        /// currentMonth is 1-12, as DateTime.Month gives it.
         /// The callback runs on a background thread.
         /// </summary>
         public void GetMonth(int currentMonth, int currentYear, Action<DateTime> callback)
