@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace PriteTia.CustomControls
 {
     /// <summary>
-    /// Adds no members or behaviour to CarouselView.
+    /// A CarouselView with a ScrollTo by index that also sets Position.
     /// </summary>
     public class CustomCarouselViewControl : CarouselView
     {

@@ -25,7 +25,7 @@ namespace PriteTia.CustomControls
                 SetValue(MapTypeProperty, value);
                 // Any type other than Street shows the street icon; the XAML binds the satellite
                 // icon to the inverse.
-                ImgStreet.IsVisible = (MapType)value != MapType.Street;
+                ImgStreet.IsVisible = value != MapType.Street;
                 BorderColor = ImgStreet.IsVisible ? Color.Black : Color.White;
             }
         }
@@ -36,11 +36,10 @@ namespace PriteTia.CustomControls
 
             if (mapSatView != null && newvalue is MapType)
             {
-                var mapType = (MapType)newvalue;
                 // Bound values bypass the CLR setter, so calling it here refreshes the icon and
                 // border. The repeated SetValue carries an equal value, so no further change event
                 // fires.
-                mapSatView.MapType = mapType;
+                mapSatView.MapType = (MapType)newvalue;
             }
         }
 

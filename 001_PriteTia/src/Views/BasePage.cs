@@ -18,8 +18,8 @@ namespace PriteTia.Views
         {
             base.OnViewModelSet();
             // Removed first, so setting the same model again does not attach the handler twice.
-            ((INotifyPropertyChanged)this.ViewModel).PropertyChanged -= OnViewModelPropertyChanged;
-            ((INotifyPropertyChanged)this.ViewModel).PropertyChanged += OnViewModelPropertyChanged;
+            this.ViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+            this.ViewModel.PropertyChanged += OnViewModelPropertyChanged;
 
             if (this._lastViewModel is null || this._lastViewModel == this.ViewModel)
             {
@@ -27,7 +27,7 @@ namespace PriteTia.Views
             }
             else
             {
-                ((INotifyPropertyChanged)this._lastViewModel).PropertyChanged -= OnViewModelPropertyChanged;
+                this._lastViewModel.PropertyChanged -= OnViewModelPropertyChanged;
                 this._lastViewModel = this.ViewModel;
             }
         }

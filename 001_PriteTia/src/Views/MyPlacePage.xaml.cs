@@ -63,10 +63,9 @@ namespace PriteTia.Views
 
                 // The link text is resolved once per cell, with no service provider, rather than
                 // bound.
-                IMarkupExtension linkText = new CopyExtension { Key = "BinMoreInfoLinkText" };
                 var moreInfo = new Label
                 {
-                    Text = (string)linkText.ProvideValue(null),
+                    Text = GetCopy("BinMoreInfoLinkText"),
                     FontAttributes = FontAttributes.Bold
                 };
                 moreInfo.SetDynamicResource(Label.TextColorProperty, "Primary");

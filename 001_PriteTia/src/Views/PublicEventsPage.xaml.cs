@@ -519,7 +519,6 @@ namespace PriteTia.Views
                     Label eventDateText;
                     Label notificationIcon;
                     TapGestureRecognizer tapGestureRecognizer;
-                    ViewCell root;
 
                     // On Android the card floats with rounded corners, side margins and a shadow;
                     // on other platforms it fills the row edge to edge with square corners and no
@@ -549,7 +548,7 @@ namespace PriteTia.Views
                     {
                         Opacity = 0.7
                     };
-                    // SummaryColor is an enum, so the converter from application resources maps it
+                    // SummaryColor is an enum, so the converter from the page resources maps it
                     // to a colour; a missing resource key throws when a cell is built.
                     eventColor.SetBinding
                     (
@@ -660,12 +659,10 @@ namespace PriteTia.Views
 
                     content.Content = firstGrid;
 
-                    root = new ViewCell
+                    return new ViewCell
                     {
                         View = content
                     };
-                    
-                    return root;
                 });
         }
 

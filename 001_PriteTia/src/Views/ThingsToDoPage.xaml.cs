@@ -29,10 +29,9 @@ namespace PriteTia.Views
         #region BindableProperties
 
         /// <summary>
-        /// `new` hides any inherited field of the same name, so references through ThingsToDoPage
-        /// get this property. Defaults to 0 until a height is set or bound.
+        /// Defaults to 0 until a height is set or bound.
         /// </summary>
-        public static new readonly BindableProperty NavigationBarHeightProperty =
+        public static readonly BindableProperty NavigationBarHeightProperty =
             BindableProperty.Create("NavigationBarHeight",
                                     typeof(double),
                                     typeof(ThingsToDoPage),
@@ -44,7 +43,7 @@ namespace PriteTia.Views
         /// Defaults to 270 so the picture area in the bottom sheet has a height before anything is
         /// bound. TwoWay means a value the page sets is pushed back to the bound source.
         /// </summary>
-        public static new readonly BindableProperty BottomSheetPictureHeightProperty =
+        public static readonly BindableProperty BottomSheetPictureHeightProperty =
             BindableProperty.Create("BottomSheetPictureHeight",
                                     typeof(double),
                                     typeof(ThingsToDoPage),
@@ -56,7 +55,7 @@ namespace PriteTia.Views
         /// Both address flags default to false, so the address shows in neither the header nor the
         /// body until one is set.
         /// </summary>
-        public static new readonly BindableProperty IsBodyAddressVisibleProperty =
+        public static readonly BindableProperty IsBodyAddressVisibleProperty =
             BindableProperty.Create("IsBodyAddressVisible",
                                     typeof(bool),
                                     typeof(ThingsToDoPage),
@@ -67,7 +66,7 @@ namespace PriteTia.Views
         /// <summary>
         /// TwoWay, like the body flag, so the view model sees placement changes the page makes.
         /// </summary>
-        public static new readonly BindableProperty IsHeaderAddressVisibleProperty =
+        public static readonly BindableProperty IsHeaderAddressVisibleProperty =
            BindableProperty.Create("IsHeaderAddressVisible",
                                    typeof(bool),
                                    typeof(ThingsToDoPage),
@@ -127,7 +126,7 @@ namespace PriteTia.Views
                     FontFamily = (OnPlatform<string>)Application.Current.Resources["IcomoonFontFamily"],
                     Glyph = (string)Application.Current.Resources["Search"],
                     Size = 20,
-                    Color = (Color)(OnPlatform<Color>)Application.Current.Resources["ToolBarTextColor"]
+                    Color = (OnPlatform<Color>)Application.Current.Resources["ToolBarTextColor"]
                 },
                 Command = new MvxCommand(() => ViewModel.ToggleSearchCommand.Execute()),
                 Order = ToolbarItemOrder.Primary,
@@ -141,7 +140,7 @@ namespace PriteTia.Views
                     FontFamily = (OnPlatform<string>)Application.Current.Resources["IcomoonFontFamily"],
                     Glyph = (string)Application.Current.Resources["Filter"],
                     Size = 20,
-                    Color = (Color)(OnPlatform<Color>)Application.Current.Resources["ToolBarTextColor"]
+                    Color = (OnPlatform<Color>)Application.Current.Resources["ToolBarTextColor"]
                 },
                 Command = new MvxCommand(() => ViewModel.OpenLayersButtonCommand.Execute()),
                 Order = ToolbarItemOrder.Primary,
@@ -460,11 +459,9 @@ namespace PriteTia.Views
 
         protected override bool OnBackButtonPressed()
         {
-            SlidingPanelState slidingPanelState = SlidingPanel.CurrentState;
-
             // Back collapses an expanded panel and clears the selection from a collapsed one. Both
             // consume the event. In any other state the page handles back as usual.
-            switch (slidingPanelState)
+            switch (SlidingPanel.CurrentState)
             {
                 case SlidingPanelState.Expanded:
                     // The 1 ms hide makes the panel collapse from the hidden state, not animate
