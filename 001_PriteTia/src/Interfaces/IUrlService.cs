@@ -3,7 +3,8 @@ using PriteTia.Models;
 namespace PriteTia.Interfaces
 {
     /// <summary>
-    /// HandleUrlOpen returns whether the URL was handled.
+    /// HandleUrlOpen returns false when it opened the URL itself, and true when the caller should
+    /// handle it.
     /// </summary>
     public interface IUrlService
     {

@@ -25,24 +25,24 @@ namespace PriteTia.Models
         /// Separators follow only a non-blank part: ("1 Main St", "Carlton", "3053") gives "1 Main
         /// St, Carlton 3053", and suburb plus postcode alone gives "Carlton 3053".
         /// </summary>
-        private string GetAddress(string stAdd, string sub, string post)
+        private string GetAddress(string streetAddress, string suburb, string postcode)
         {
-            var add = string.Empty;
+            var address = string.Empty;
 
-            if (!string.IsNullOrEmpty(stAdd))
+            if (!string.IsNullOrEmpty(streetAddress))
             {
-                add = stAdd;
+                address = streetAddress;
             }
-            if (!string.IsNullOrEmpty(sub))
+            if (!string.IsNullOrEmpty(suburb))
             {
-                add = add+(string.IsNullOrWhiteSpace(add) ? string.Empty : ", ")+ sub;
+                address = address+(string.IsNullOrWhiteSpace(address) ? string.Empty : ", ")+ suburb;
             }
-            if (!string.IsNullOrEmpty(post))
+            if (!string.IsNullOrEmpty(postcode))
             {
-                add = add+(string.IsNullOrWhiteSpace(add) ? string.Empty : " ")+ post;
+                address = address+(string.IsNullOrWhiteSpace(address) ? string.Empty : " ")+ postcode;
             }
 
-            return add;
+            return address;
         }
         protected bool Equals(Address other)
         {

@@ -15,9 +15,7 @@ namespace PriteTia.Models
 
         public NewsItemModel(NewsItem newsItem)
         {
-            var htmlContent = new Xamarin.Forms.HtmlWebViewSource { Html = newsItem.Content };
-
-            newsItem.HtmlContent = htmlContent;
+            newsItem.HtmlContent = new Xamarin.Forms.HtmlWebViewSource { Html = newsItem.Content };
 
             _newsItem = newsItem;
 

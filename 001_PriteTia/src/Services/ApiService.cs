@@ -652,10 +652,10 @@ namespace PriteTia.Services
             // used for the request and the cache key.
             var startDateString = startDate.ToString("yyyy-M-d");
             var endDateString = endDate.ToString("yyyy-M-d");
-            var featureIds = string.Join(",", categoryIds);
+            var categoryIdsString = string.Join(",", categoryIds);
             // The key is prefixed with the GetCategories name. It cannot match the categories key
             // because the date and ID text is always appended after it.
-            var key = nameof(GetCategories) + startDateString + endDateString + featureIds;
+            var key = nameof(GetCategories) + startDateString + endDateString + categoryIdsString;
             var etag = _barrel.GetETag(key);
             return await PollyWrapper(() => CacheWrapper(() => priteTiaApi.GetEventSummaries(startDateString, endDateString, categoryIds, etag), key));
         }
@@ -701,8 +701,7 @@ namespace PriteTia.Services
         public async Task<List<EventSummary>> GetEventSummariesSearch(string search)
         {
             var priteTiaApi = PriteTiaApiRestService();
-            var result = await PollyWrapper(() => priteTiaApi.GetEventSummariesSearch(search));
-            return result;
+            return await PollyWrapper(() => priteTiaApi.GetEventSummariesSearch(search));
         }
     }
 }

@@ -18,9 +18,6 @@ namespace PriteTia.Services
 
         public string SeqApiKey { get; set; }
 
-        /// <summary>
-        /// Zero leaves no minimum gap between error dialogs, if callers treat it as a gap.
-        /// </summary>
         public int SecondsBetweenErrorDialogs { get; set; }
 
         public string BaseUrl { get; set; }

@@ -89,14 +89,12 @@ namespace PriteTia.Services
             var northEastLat = visibleRegion.Center.Latitude + visibleRegion.LatitudeDegrees / 2;
             var northEastLon = visibleRegion.Center.Longitude + visibleRegion.LongitudeDegrees / 2;
 
-            var mapBoundingBox = new MapBoundingBoxModel
+            return new MapBoundingBoxModel
             {
                 SouthWestCorner = new Position(southWestLat, southWestLon),
                 NorthEastCorner = new Position(northEastLat, northEastLon),
                 VisibleCentre = new Position(visibleRegion.Center.Latitude, visibleRegion.Center.Longitude)
             };
-
-            return mapBoundingBox;
         }
 
         public async Task<bool> AskForCurrentLocationPermission()
@@ -166,9 +164,9 @@ namespace PriteTia.Services
         {
             // An "&" would end the query parameter early, so it is replaced with "and"; nothing
             // else in the query is escaped.
-            var appOriginUrl = placeQuery.Replace("&", "and");
+            var query = placeQuery.Replace("&", "and");
 
-            var webUrl = $"https://www.google.com.au/maps/search/?api=1&query={appOriginUrl}";
+            var webUrl = $"https://www.google.com.au/maps/search/?api=1&query={query}";
 
             _mvxLog.Debug($"Place URL: {webUrl}");
 
@@ -177,13 +175,12 @@ namespace PriteTia.Services
 
         public Uri GetGoogleMapsDirection(string origin, string destination)
         {
-            var appOriginUrl = origin;
             var appDestination = Uri.EscapeDataString(destination);
 
             // The origin goes into the path as it is; the destination is escaped, so a "/", "&" or
             // "#" in the address stays part of it.
             var webTravelUrl = $"https://www.google.com.au/maps/dir/" +
-                             $"{appOriginUrl}/{appDestination}";
+                             $"{origin}/{appDestination}";
 
             _mvxLog.Debug($"Direction URL: {webTravelUrl}");
 
