@@ -195,28 +195,28 @@ namespace PriteTia.ViewModels
         /// </summary>
         public async Task EnsureSessionSetupComplete(bool doRedirectToErrorPage = true)
         {
-            var _helperSettings = MvvmCross.Mvx.IoCProvider.Resolve<IHelperSettings>();
+            var helperSettings = MvvmCross.Mvx.IoCProvider.Resolve<IHelperSettings>();
 
-            if (string.IsNullOrWhiteSpace(_helperSettings.DeviceKey))
+            if (string.IsNullOrWhiteSpace(helperSettings.DeviceKey))
             {
                 IsLoading = true;
                 int elapsedWaitMilliseconds = 0;
                 // 12 s gives at most 24 polls of 500 ms before giving up.
                 double totalWaitMilliseconds = TimeSpan.FromSeconds(12).TotalMilliseconds;
 
-                while (_helperSettings.LoadingDeviceKey && elapsedWaitMilliseconds < totalWaitMilliseconds)
+                while (helperSettings.LoadingDeviceKey && elapsedWaitMilliseconds < totalWaitMilliseconds)
                 {
                     elapsedWaitMilliseconds += 500;
-                    _mvxLog.Debug($"{nameof(EnsureSessionSetupComplete)}: Waiting - LoadingDeviceKey: {_helperSettings.LoadingDeviceKey}; Elapsed Time: {elapsedWaitMilliseconds}");
+                    _mvxLog.Debug($"{nameof(EnsureSessionSetupComplete)}: Waiting - LoadingDeviceKey: {helperSettings.LoadingDeviceKey}; Elapsed Time: {elapsedWaitMilliseconds}");
 
                     await Task.Delay(500);
                 }
 
                 // Only starts a new session when no load is running, so two setups are not started
                 // together.
-                if (string.IsNullOrEmpty(_helperSettings.DeviceKey) && !_helperSettings.LoadingDeviceKey && elapsedWaitMilliseconds <= totalWaitMilliseconds)
+                if (string.IsNullOrEmpty(helperSettings.DeviceKey) && !helperSettings.LoadingDeviceKey && elapsedWaitMilliseconds <= totalWaitMilliseconds)
                 {
-                    _mvxLog.Debug($"{nameof(EnsureSessionSetupComplete)}: Calling SetupSession - LoadingDeviceKey: {_helperSettings.LoadingDeviceKey}; Elapsed Time: {elapsedWaitMilliseconds}");
+                    _mvxLog.Debug($"{nameof(EnsureSessionSetupComplete)}: Calling SetupSession - LoadingDeviceKey: {helperSettings.LoadingDeviceKey}; Elapsed Time: {elapsedWaitMilliseconds}");
 
                     var apiService = MvvmCross.Mvx.IoCProvider.Resolve<IApiService>();
                     await apiService.SetupSession();
@@ -227,9 +227,7 @@ namespace PriteTia.ViewModels
 
                 IsLoading = false;
 
-                // Non-short-circuit & evaluates both sides; the result matches && here since both
-                // are plain bools.
-                if (string.IsNullOrEmpty(_helperSettings.DeviceKey) & doRedirectToErrorPage)
+                if (string.IsNullOrEmpty(helperSettings.DeviceKey) && doRedirectToErrorPage)
                 {
                     _mvxLog.Debug($"{nameof(EnsureSessionSetupComplete)}: redirecting to ErrorPageViewModel - no device key");
 

@@ -183,12 +183,12 @@ namespace PriteTia.ViewModels
             };
         }
 
-        public override void Prepare(BinCollection binType)
+        public override void Prepare(BinCollection binCollection)
         {
-            base.Prepare(binType);
+            base.Prepare(binCollection);
             // Goes through the setter so Title and BinDetailsInfo are derived at once; a null
             // collection throws in that setter.
-            BinCollection = binType;
+            BinCollection = binCollection;
         }
 
         public Func<string, bool> OnWebViewNavigation

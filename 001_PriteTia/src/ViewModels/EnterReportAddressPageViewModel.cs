@@ -153,30 +153,29 @@ namespace PriteTia.ViewModels
                 }
                 else
                 {   
-                    var i = 0;
+                    var locationFailed = false;
                     
                     Position position = new Position();
                     
                     try
                     {
-                        Position temp;
                         // This waits up to 10 for a fix. A failure is caught below, and the
                         // default position is used instead.
-                        temp = await _locationService.GetCurrentLocation(10);
+                        var currentLocation = await _locationService.GetCurrentLocation(10);
                         // A jitter of at most plus or minus 0.00000000025 degrees is added to each
                         // coordinate, so repeated fixes at the same spot give positions that
                         // differ slightly.
-                        position = new Position(temp.Latitude +(_random.NextDouble()* 0.0000000005)-0.00000000025, 
-                            temp.Longitude + (_random.NextDouble() * 0.0000000005) - 0.00000000025);
+                        position = new Position(currentLocation.Latitude +(_random.NextDouble()* 0.0000000005)-0.00000000025, 
+                            currentLocation.Longitude + (_random.NextDouble() * 0.0000000005) - 0.00000000025);
                     }
                     catch
                     {
-                        i = 1;
+                        locationFailed = true;
                     }
 
                     // This is reached only when the location call threw. The camera then falls
                     // back to the default position.
-                    if (i == 1)
+                    if (locationFailed)
                     {
                         position = _locationService.DefaultMapPosition;
                         // The result of this lookup is discarded, but an exception from it still
@@ -465,12 +464,12 @@ namespace PriteTia.ViewModels
                     var addressParts = SelectedAddress.StreetAddress.Split(' ');
                     if (addressParts.Length > 1)
                     {
-                        var lastindex = addressParts.Length;
+                        var partCount = addressParts.Length;
                         // A trailing number that has no comma before it gets a comma in front. For
                         // example "Main St Sydney 2000" becomes "Main St Sydney, 2000".
-                        if (!addressParts[lastindex - 2].Contains(",") && int.TryParse(addressParts[lastindex - 1],out _))
+                        if (!addressParts[partCount - 2].Contains(",") && int.TryParse(addressParts[partCount - 1],out _))
                         {
-                            addressParts[lastindex - 1] = ", " + addressParts[lastindex - 1];
+                            addressParts[partCount - 1] = ", " + addressParts[partCount - 1];
                             SelectedAddress.StreetAddress = string.Join(" ", addressParts);
                             SelectedAddress.StreetAddress = SelectedAddress.StreetAddress.Replace(" ,", ",");
                         }

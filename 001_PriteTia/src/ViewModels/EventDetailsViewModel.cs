@@ -447,7 +447,7 @@ namespace PriteTia.ViewModels
             // below the navigation bar, with zero size. Other devices pass an empty rectangle.
             var xMax = Application.Current.MainPage.Width;
 
-            var navigationBarHeight = App.NavigationBarHeight * 1.0;
+            var navigationBarHeight = App.NavigationBarHeight;
 
             var request = new ShareTextRequest
             {
@@ -456,7 +456,7 @@ namespace PriteTia.ViewModels
                 Uri = SelectedEvent.ShareUrl,
                 Title = Copy.ShareArticle,
                 PresentationSourceBounds = (DeviceInfo.Platform == DevicePlatform.iOS && DeviceInfo.Idiom == DeviceIdiom.Tablet)
-                    ? new System.Drawing.Rectangle((int)xMax, (int)navigationBarHeight, 0, 0)
+                    ? new System.Drawing.Rectangle((int)xMax, navigationBarHeight, 0, 0)
                     : System.Drawing.Rectangle.Empty
             };
 

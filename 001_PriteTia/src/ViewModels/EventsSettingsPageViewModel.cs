@@ -102,12 +102,12 @@ namespace PriteTia.ViewModels
         {
             var shouldRefreshContent = false;
             // The list is still unset when the page is left before Initialize has loaded it.
-            foreach (var categoryKvp in PublicEventCategories ?? new ObservableCollection<EventsCategories>())
+            foreach (var categoryGroup in PublicEventCategories ?? new ObservableCollection<EventsCategories>())
             {
                 // Stores the whole group in settings on every exit, even when no choice changed.
-                _helperSettings.CategoryEvents = categoryKvp;
+                _helperSettings.CategoryEvents = categoryGroup;
 
-                foreach (var cat in categoryKvp)
+                foreach (var cat in categoryGroup)
                 {
                     // only refresh if there's a change from what was initialized in viewstart
                     if (_helperSettings.GetPublicEventCategorySelection(cat.Id, true) != cat.IsChecked)

@@ -64,13 +64,13 @@ namespace PriteTia.ViewModels
             // Preferences are read before the session fetch. The count therefore reflects the
             // values when the page opened, not changes made during the fetch.
             var councilJobs = _helperSettings.CouncilJobsPreference;
-            var adhodAlerts = _helperSettings.AdhocAlertsPreference;
+            var adhocAlerts = _helperSettings.AdhocAlertsPreference;
             var waterRestrictionsChanges = _helperSettings.WaterRestrictionPreference;
             var binNightReminders = _helperSettings.BinNightPreference;
 
             await DoGetHomeInfoAsync();
 
-            UpdateNotificationActive(councilJobs, waterRestrictionsChanges, binNightReminders, adhodAlerts);
+            UpdateNotificationActive(councilJobs, waterRestrictionsChanges, binNightReminders, adhocAlerts);
             IsLoading = false;
         }
 
@@ -78,7 +78,7 @@ namespace PriteTia.ViewModels
         /// Counts the enabled topics, from 0 to 4. For example, council jobs and bin night on gives
         /// 2.
         /// </summary>
-        private void UpdateNotificationActive(bool councilJobs, bool waterRestrictionsChanges, bool binNightReminders, bool adhodAlerts)
+        private void UpdateNotificationActive(bool councilJobs, bool waterRestrictionsChanges, bool binNightReminders, bool adhocAlerts)
         {
             var notificationCount = 0;
             if (councilJobs)
@@ -96,7 +96,7 @@ namespace PriteTia.ViewModels
                 notificationCount += 1;
             }
 
-            if (adhodAlerts)
+            if (adhocAlerts)
             {
                 notificationCount += 1;
             }
@@ -149,7 +149,7 @@ namespace PriteTia.ViewModels
         {
             get
             {
-                return new MvxAsyncCommand(async (CancellationToken problem) =>
+                return new MvxAsyncCommand(async (CancellationToken cancellationToken) =>
                 {
                     await NavigateImpl(() =>
                     {
@@ -217,10 +217,10 @@ namespace PriteTia.ViewModels
         {
             get
             {
-                return new MvxAsyncCommand<object>(binType =>
+                return new MvxAsyncCommand<object>(binCollection =>
                 {
-                    // binType must be a BinCollection, or the cast throws InvalidCastException.
-                    return NavigateImpl(() => _navigationService.Navigate<BinDetailViewModel, BinCollection>((BinCollection)binType));
+                    // The command parameter must be a BinCollection, or the cast throws InvalidCastException.
+                    return NavigateImpl(() => _navigationService.Navigate<BinDetailViewModel, BinCollection>((BinCollection)binCollection));
                 });
             }
         }

@@ -66,7 +66,7 @@ namespace PriteTia.ViewModels
 				// On iOS tablets the share sheet is a popover and needs an anchor; the rectangle
 				// is zero-sized at the right edge of the app, at nav bar height. On other devices
 				// the bounds are empty.
-				var currentAppWidth = ((VisualElement)Application.Current.MainPage).Width;
+				var currentAppWidth = Application.Current.MainPage.Width;
 				var navBarHeight = App.NavigationBarHeight;
 				var shareRequest = new ShareTextRequest
 				{

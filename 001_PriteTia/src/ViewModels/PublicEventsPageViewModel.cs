@@ -167,22 +167,22 @@ namespace PriteTia.ViewModels
         {
             _soundService.KeyboardClick();
                 
-            var monthOffset = _selectedDate.AddMonths(1);
+            var nextMonth = _selectedDate.AddMonths(1);
             _count = 1;
             FeaturedEventModel = null;
             ResultEvents = null;
-            await SelectDate(monthOffset);
+            await SelectDate(nextMonth);
         });
 
         public IMvxAsyncCommand GoToPrevMonthCommand => new MvxAsyncCommand(async o =>
         {
             _soundService.KeyboardClick();
         
-            var monthOffset = _selectedDate.AddMonths(-1);
+            var previousMonth = _selectedDate.AddMonths(-1);
             _count = 1;
             FeaturedEventModel = null;
             ResultEvents = null;
-            await SelectDate(monthOffset);
+            await SelectDate(previousMonth);
         });
 
 
@@ -354,7 +354,7 @@ namespace PriteTia.ViewModels
 
             FeaturedEventModel = null;
             EventSummary featuredEventSummary = null;
-            EventOccurrence featuredEventOccurenceModel = null;
+            EventOccurrence featuredEventOccurrenceModel = null;
             var featuredOccurrenceDate = DateTime.MaxValue;
 
             if (eventSummaries != null)
@@ -379,7 +379,7 @@ namespace PriteTia.ViewModels
                             {
                                 featuredOccurrenceDate = sd;
                                 featuredEventSummary = es;
-                                featuredEventOccurenceModel = occurrence;
+                                featuredEventOccurrenceModel = occurrence;
                             }
                         }
                         
@@ -411,9 +411,9 @@ namespace PriteTia.ViewModels
                     {
                         // SummarySeen is false only for the first occurrence of a summary in
                         // display order, so repeats of a recurring event can be drawn differently.
-                        var es = seenSummaries.Contains(e.EventSummary);
+                        var summarySeen = seenSummaries.Contains(e.EventSummary);
 
-                        if (!es)
+                        if (!summarySeen)
                         {
                             seenSummaries.Add(e.EventSummary);
                         }
@@ -428,7 +428,7 @@ namespace PriteTia.ViewModels
                         {
                             EventSummary = e.EventSummary,
                             EventOccurrence = e.EventOccurrence,
-                            SummarySeen = es,
+                            SummarySeen = summarySeen,
                             SummaryColor = color,
                             EventSubscribed =
                                 _helperSettings.AppSettings.GetValueOrDefault(
@@ -452,19 +452,19 @@ namespace PriteTia.ViewModels
                     if (list?.Count() > 0)
                     {
                         featuredEventSummary = eventSummaries.FirstOrDefault(item => item.Featured);
-                        featuredEventOccurenceModel = featuredEventSummary.Occurrences?.FirstOrDefault();
+                        featuredEventOccurrenceModel = featuredEventSummary.Occurrences?.FirstOrDefault();
                     }
                 }
 
-                if (featuredEventSummary != null && featuredEventOccurenceModel != null)
+                if (featuredEventSummary != null && featuredEventOccurrenceModel != null)
                 {
                     FeaturedEventModel = new PublicEventDetailsModel()
                     {
-                        EventOccurrence = featuredEventOccurenceModel,
+                        EventOccurrence = featuredEventOccurrenceModel,
                         EventSummary = featuredEventSummary,
                         EventSubscribed =
                             _helperSettings.AppSettings.GetValueOrDefault(
-                                $"Event_Reminders_{featuredEventOccurenceModel.Id}", false),
+                                $"Event_Reminders_{featuredEventOccurrenceModel.Id}", false),
                     };
                 }
             }
@@ -512,7 +512,7 @@ namespace PriteTia.ViewModels
 
                         // The collection is cleared before it is replaced on every platform except
                         // iOS.
-                        if (Device.RuntimePlatform != "iOS" && ResultEvents != null && ResultEvents.Any())
+                        if (Device.RuntimePlatform != Device.iOS && ResultEvents != null && ResultEvents.Any())
                         {
                             ResultEvents.Clear();
                         }

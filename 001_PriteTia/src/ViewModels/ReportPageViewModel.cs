@@ -1174,13 +1174,12 @@ namespace PriteTia.ViewModels
 
         private async Task<ReportPageCheckPermissionsResult> CheckMediaPermissionsForiOsGallery()
         {
-            var photosCheckTask = await _permissions.CheckPermissionStatusAsync<PhotosPermission>();
-            var photosGranted = photosCheckTask == PermissionStatus.Granted;
+            var photosCheck = await _permissions.CheckPermissionStatusAsync<PhotosPermission>();
+            var photosGranted = photosCheck == PermissionStatus.Granted;
 
             if (!photosGranted)
             {
-                var photoPermissionRequestTask = await _permissions.RequestPermissionAsync<PhotosPermission>();
-                photosGranted = photoPermissionRequestTask == PermissionStatus.Granted;
+                photosGranted = await _permissions.RequestPermissionAsync<PhotosPermission>() == PermissionStatus.Granted;
 
                 if (!photosGranted)
                 {
@@ -1311,15 +1310,13 @@ namespace PriteTia.ViewModels
             // more than once, for the thumbnail and again in the viewer.
             var imageSource = ImageSource.FromStream(() => new MemoryStream(imageAsBytes));
 
-            var image = new GalleryImage
+            return new GalleryImage
             {
                 Name = fileName,
                 Source = imageSource,
                 OrgImage = imageAsBytes,
                 Backgroundcolor = Color.Gray,
             };
-
-            return image;
         }
 
         private bool HasValidJpegHeader(Stream stream, BinaryReader binaryReader)

@@ -150,7 +150,7 @@ namespace PriteTia.ViewModels
             // the camera moves still has an area to query.
             BoundingBox = _locationService.GetBoundingBoxFromMapSpan(_locationService.GetMapSpanForPosition(_initialPosition, _initialZoom));  
 
-            _isInital = true;
+            _isInitial = true;
         }
 
         public override async Task Initialize()
@@ -684,7 +684,7 @@ namespace PriteTia.ViewModels
         public partial bool IsBottomSheetVisible { get; set; }
 
         private bool _showFabButton = true;
-        private bool _isInital;
+        private bool _isInitial;
 
         public bool ShowFabButton
         {
@@ -921,18 +921,18 @@ namespace PriteTia.ViewModels
                             case GeometryType.MultiPolygon:
                                 foreach (var p in g.Polygons)
                                 {
-                                    var polygon2 = new PriteTia.Models.Polygon();
-                                    polygon2.Points = p;
-                                    polygon2.FeatureSummary = featureSummary;
-                                    polygons.Add(polygon2);
+                                    var polygonPart = new PriteTia.Models.Polygon();
+                                    polygonPart.Points = p;
+                                    polygonPart.FeatureSummary = featureSummary;
+                                    polygons.Add(polygonPart);
                                 }
 
                                 break;
                             case GeometryType.LineString:
-                                var line2 = new LineString();
-                                line2.Points = g.Line;
-                                line2.FeatureSummary = featureSummary;
-                                lines.Add(line2);
+                                var singleLine = new LineString();
+                                singleLine.Points = g.Line;
+                                singleLine.FeatureSummary = featureSummary;
+                                lines.Add(singleLine);
                                 break;
                             case GeometryType.GeometryCollection:
                                 foreach (var geom in g.Geometries)
@@ -1028,11 +1028,11 @@ namespace PriteTia.ViewModels
                 BoundingBox.NorthEastCorner.Latitude,
                 BoundingBox.NorthEastCorner.Longitude,
                 selectedFeatureIds,
-                _isInital
+                _isInitial
             );
             // Only the first request after construction passes true. Every later request passes
             // false.
-            _isInital = false;
+            _isInitial = false;
 
             // When the result came from cache, the call waits one second before returning, so a
             // cached result never arrives sooner than that.
