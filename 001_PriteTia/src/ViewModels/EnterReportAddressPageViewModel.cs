@@ -456,8 +456,7 @@ namespace PriteTia.ViewModels
                         // Every comma-separated part that is just "australia" (case-insensitive) is
                         // dropped. The other parts are kept in order, repeats too, and trimmed
                         // before they are joined with ", ".
-                        var itemsToRemove = parts.Where(m => m.Trim().ToLower() == "australia");
-                        var items = parts.Where(m => !itemsToRemove.Contains(m));
+                        var items = parts.Where(m => m.Trim().ToLower() != "australia");
                         SelectedAddress.StreetAddress = string.Join(", ", items.Select(m => m.Trim()));
                     }
 
